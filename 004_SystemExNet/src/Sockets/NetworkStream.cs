@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.Linq;
+using ExtensionMethods;
+
+namespace System.ExNet.Sockets
+{
+    public class NetworkStream : Net.Sockets.NetworkStream
+    {
+        private readonly Speed? _speed;
+        private Mode? _mode;
+        private PortInterface? _portInterface;
+        private ushort? _timeout;
+
+        public NetworkStream(Net.Sockets.Socket socket, Speed speed, Mode mode, PortInterface portInterface, ushort timeOut = 2000) : base(socket)
+        {
+            _speed = speed;
+            _mode = mode;
+            _portInterface = portInterface;
+            _timeout = timeOut;
+        }
+        public NetworkStream(Net.Sockets.Socket socket, bool ownsSocket, Speed speed, Mode mode, PortInterface portInterface, ushort timeOut = 2000) : base(socket, ownsSocket)
+        {
+            _speed = speed;
+            _mode = mode;
+            _portInterface = portInterface;
+            _timeout = timeOut;
+        }
+        public NetworkStream(Net.Sockets.Socket socket, IO.FileAccess access, bool ownsSocket, Speed speed, Mode mode,
+            PortInterface portInterface, ushort timeOut = 2000) : base(socket, access, ownsSocket)
+        {
+            _speed = speed;
+            _mode = mode;
+            _portInterface = portInterface;
+            _timeout = timeOut;
+        }
+
+        public NetworkStream(Net.Sockets.Socket socket) : base(socket) { }
+        public NetworkStream(Net.Sockets.Socket socket, bool ownsSocket) : base(socket, ownsSocket) { }
+        public NetworkStream(Net.Sockets.Socket socket, IO.FileAccess access) : base(socket, access) { }
+        public NetworkStream(Net.Sockets.Socket socket, IO.FileAccess access, bool ownsSocket) : base(socket, access, ownsSocket) { }
+
+
+        public override int Read(byte[] buffer, int offset, int size)
+        {
+            // Tunnel framing applies only when all four settings are set; the constructors without
+            // them leave these null, so traffic passes straight through.
+            if (_speed != null && _portInterface != null && _mode != null && _timeout != null)
+            {
+                var temp = new List<byte>();
+                var data = new byte[4];
+                var bytesRead = base.Read(data, 0, data.Length);
+                if (bytesRead == 4)
+                {
+                    temp.AddRange(data);
+                    // The payload length is read from header bytes 3 and 4, high byte first, so
+                    // they are swapped for little-endian BitConverter; 0x00,0x05 gives 5.
+                    size = BitConverter.ToUInt16(new[]{data[3], data[2]}, 0);
+                    bytesRead = base.Read(buffer, 0, buffer.Length);
+                    if (bytesRead > 0)
+                    {
+                        // The CRC covers the four header bytes, the payload and the two trailing
+                        // CRC bytes.
+                        temp.AddRange(buffer.Take(size + 2));
+                        // A failed CRC is reported as zero bytes read; otherwise the header's
+                        // payload length is returned.
+                        return !temp.CheckCrc() ? 0 : buffer.Take(size).ToArray().Length;
+                    }
+                }
+                return buffer.Length;
+            }
+            return base.Read(buffer, offset, size);
+        }
+        public override void Write(byte[] buffer, int offset, int size)
+        {
+            if (_speed != null && _portInterface != null && _mode != null && _timeout != null)
+            {
+                // The whole buffer is wrapped, so offset and size play no part in tunnel mode.
+                var transparentQuery = ConstructTransparentQuery(_portInterface.Value, _speed.Value, _mode.Value, buffer, _timeout.Value);
+                base.Write(transparentQuery, 0, transparentQuery.Count());
+            }
+            else
+            {
+                base.Write(buffer, offset, size);
+            }
+        }
+
+        private static byte[] ConstructTransparentQuery(PortInterface iInterface, Speed speed, Mode mode, byte[] data, ushort timeout = 1000, byte networkAddress = 1)
+        {
+            var result = new List<byte>();
+            // The frame order is address, 69, interface, speed, mode, timeout, length, data, then
+            // CRC16. Each enum value is sent as one byte.
+            result.AddRange(new[]{networkAddress, (byte) 69});
+            result.Add((byte)iInterface);
+            result.Add((byte)speed);
+            result.Add((byte)mode);
+            result.AddRange(timeout.ToByteArray());
+            // The length field is a ushort, so data over 65535 bytes would wrap.
+            result.AddRange(((ushort)data.Count()).ToByteArray());
+            result.AddRange(data);
+            // добавляю CRC16 и возвращаю результат
+            result.AddCrc16();
+            return result.ToArray();
+        }
+    }
+}
