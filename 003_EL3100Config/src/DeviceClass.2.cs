@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using PeltaDor;
-using PeltaDor.Enums;
+using static PeltaDor.Enums;
 namespace EL3100Config
 {
     public partial class DeviceClass : INotifyPropertyChanged

@@ -6,21 +6,14 @@ namespace EL3100Config
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using PeltaDor.Interfacing;
-    using PeltaDor.Modbus;
+    using static PeltaDor.Modbus;
     using System.ComponentModel;
-    using PeltaDor.Peripherals.DataStorage;
     using System.Windows.Controls;
     using System.Windows;
     using Microsoft.Win32;
     using System.IO.Ports;
-    using TestLib.Modbus;
-    using PeltaDor.Peripherals.DoorBoard;
-    using PeltaDor.Peripherals.DoorReader;
-    using PeltaDor.Peripherals.TestingEquipment;
-    using PeltaDor.Room4;
     using PeltaDor;
-    using PeltaDor.Enums;
+    using static PeltaDor.Enums;
     #endregion
     public partial class DeviceClass : INotifyPropertyChanged
     {
@@ -759,7 +752,7 @@ namespace EL3100Config
                 var paramBuf = wrBuf.ToArray();
                 // Modbus write of the registers starting at 22. The register count is bytes / 2,
                 // so 4 / 2 = 2. The data is prefixed with its byte count, 4.
-                byte[] cmdBuf = new ModbusRTUPacketStruct(1, ModbusFunction.WriteRegisters, 22, (ushort)(paramBuf.Length / 2),
+                byte[] cmdBuf = new ModbusRTUPacketStruct(1, ModbusFunction.PRESET_MULTIPLE_REGISTERS, 22, (ushort)(paramBuf.Length / 2),
                     new byte[] { (byte)(paramBuf.Length) }.Concat(paramBuf).ToArray()).ToArray();
                 byte[] query = ConstructTransparentQuery(2, 10, 3, cmdBuf.ToArray()).ToArray();
 

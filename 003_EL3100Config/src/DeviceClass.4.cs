@@ -7,14 +7,9 @@ using System.IO.Ports;
 using System.Linq;
 using System.Net.Sockets;
 using System.Windows;
-using TestLib;
 using PeltaDor;
-using PeltaDor.Enums;
-using PeltaDor.Extensions;
-using PeltaDor.FileIO;
-using PeltaDor.Helpers;
-using PeltaDor.Logger;
-using PeltaDor.Modbus;
+using static PeltaDor.Enums;
+using static PeltaDor.Modbus;
 
 namespace EL3100Config
 {

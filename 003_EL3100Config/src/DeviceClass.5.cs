@@ -7,8 +7,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Threading;
 using PeltaDor;
-using PeltaDor.Modbus;
-using PeltaDor.Enums;
+using static PeltaDor.Modbus;
+using static PeltaDor.Enums;
 
 namespace EL3100Config
 {

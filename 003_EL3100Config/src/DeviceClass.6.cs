@@ -7,8 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using PeltaDor;
-using PeltaDor.Enums;
-using PeltaDor.Win32;
+using static PeltaDor.Enums;
 
 namespace EL3100Config
 {

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using PeltaDor;
-using PeltaDor.Enums;
+using static PeltaDor.Enums;
 using System.IO.Ports;
 using System.Collections;
 
@@ -425,7 +425,7 @@ namespace EL3100Config
                                     Date = currentTime,
                                     DeviceId = devkey,
                                     ValueMask = value,
-                                    Number = n
+                                    Number = (ushort)n
                                 });
                             }
                             catch (Exception)
@@ -592,34 +592,34 @@ namespace EL3100Config
             // full page number and the data length, both big-endian. A CRC16 is appended after the
             // data.
             List<byte> arr = new List<byte>() { function, (byte)(page), 0 };
-            arr.XFAddUInt16((ushort)page, Endianness.BigEndian);
-            arr.XFAddUInt16((ushort)(data.Count), Endianness.BigEndian);
+            arr.XFAddUInt16((ushort)page, Endianness.Big);
+            arr.XFAddUInt16((ushort)(data.Count), Endianness.Big);
             arr.AddRange(data);
             Console.WriteLine("Page size: {0}", data.Count);
-            ExtensionMethods.Ext.AddCrc16(arr);
+            arr.AddCrc16();
             return arr.ToArray();
         }
         public byte[] ConstructBootPageQuery(List<Byte> data, ushort page, byte function = 244)
         {
             Console.WriteLine("bt");
             List<byte> arr = new List<byte>() { function, (byte)(page), 0 };
-            arr.XFAddUInt16((ushort)page, Endianness.BigEndian);
+            arr.XFAddUInt16((ushort)page, Endianness.Big);
             // The boot variant puts these two fixed bytes where the ordinary page query puts the
             // data length.
             arr.Add(0xde);
             arr.Add(0xad);
             arr.AddRange(data);
-            ExtensionMethods.Ext.AddCrc16(arr);
+            arr.AddCrc16();
             return arr.ToArray();
         }
         public byte[] ConstructFWUpdateStart(List<Byte> data, ushort page)
         {
             Console.WriteLine("bt");
             List<byte> arr = new List<byte>() { 0xF9, (byte)0x00, (byte)0x00 };
-            arr.XFAddUInt16((ushort)page, Endianness.BigEndian);
-            arr.XFAddUInt16((ushort)(data.Count), Endianness.BigEndian);
+            arr.XFAddUInt16((ushort)page, Endianness.Big);
+            arr.XFAddUInt16((ushort)(data.Count), Endianness.Big);
             arr.AddRange(data);
-            ExtensionMethods.Ext.AddCrc16(arr);
+            arr.AddCrc16();
             Console.WriteLine(">>>{0}", BitConverter.ToString(arr.ToArray()));
             return arr.ToArray();
         }
@@ -640,7 +640,7 @@ namespace EL3100Config
                 if (useStrongCheck)
                 {
                     byte[] result;
-                    if (!ExecRequest(packet, (ushort)(count + 8), out result, retrys: 5, openClosePort: false, useCrcFixer: false, useStrongCheck: useStrongCheck))
+                    if (!ExecRequest(packet, (ushort)(count + 8), out result, rCnt: 5, useStrongSizeCheck: useStrongCheck))
                     {
                         CurrentAction = "Не удаётся прочитать параметры";
                         SetField("CurrentAction");
@@ -654,7 +654,7 @@ namespace EL3100Config
                     byte[] result;
                     // Without strong checking only a 6-byte reply is demanded up front, so replies
                     // of varying length are accepted; the data is still taken from offset 6.
-                    if (!ExecRequest(packet, (ushort)(6), out result, retrys: 5, openClosePort: false, useCrcFixer: false, useStrongCheck: useStrongCheck))
+                    if (!ExecRequest(packet, (ushort)(6), out result, rCnt: 5, useStrongSizeCheck: useStrongCheck))
                     {
                         CurrentAction = "Не удаётся прочитать параметры";
                         SetField("CurrentAction");
@@ -674,7 +674,7 @@ namespace EL3100Config
             {
                 var packet = ConstructDeleteFileListQuery(0xBF, 0, fileName);
                 byte[] result;
-                if (!ExecRequest(packet, 8, out result, retrys: 5, openClosePort: false, useStrongCheck: true))
+                if (!ExecRequest(packet, 8, out result, rCnt: 5, useStrongSizeCheck: true))
                 {
                     CurrentAction = "Не удаётся прочитать параметры";
                     SetField("CurrentAction");
@@ -689,7 +689,7 @@ namespace EL3100Config
             {
                 var packet = ConstructWriteFileQuery(0xC3, 0, "", 0, 0, new byte[1]);
                 byte[] result;
-                if (!ExecRequest(packet, 8, out result, retrys: 5, openClosePort: false, useStrongCheck: false))
+                if (!ExecRequest(packet, 8, out result, rCnt: 5, useStrongSizeCheck: false))
                 {
                     return false;
                 }
@@ -713,7 +713,7 @@ namespace EL3100Config
                 Console.WriteLine("Write: {0} - {1}", addr, addr + count);
                 var packet = ConstructWriteFileQuery(0xC1, 0, fileName, (uint)(addr), (ushort)count, cdata);
                 byte[] result;
-                if (!ExecRequest(packet, 12, out result, retrys: 5, openClosePort: false, useStrongCheck: true))
+                if (!ExecRequest(packet, 12, out result, rCnt: 5, useStrongSizeCheck: true))
                 {
                     CurrentAction = "Не удаётся прочитать параметры";
                     SetField("CurrentAction");
@@ -739,7 +739,7 @@ namespace EL3100Config
                 Console.WriteLine("Write: {0} - {1}", addr, addr + count);
                 var packet = ConstructWriteFileQuery(0xC1, 0, fileName, (uint)(addr + offset), (ushort)count, cdata);
                 byte[] result;
-                if (!ExecRequest(packet, 12, out result, retrys: 5, openClosePort: false, useStrongCheck: true))
+                if (!ExecRequest(packet, 12, out result, rCnt: 5, useStrongSizeCheck: true))
                 {
                     CurrentAction = "Не удаётся прочитать параметры";
                     SetField("CurrentAction");
@@ -755,7 +755,7 @@ namespace EL3100Config
             // default empty path lists from the root.
             var packet = ConstructReadFileListQuery(0xC0, 0, path + "\\*.*");
             byte[] result;
-            if (!ExecRequest(packet, 10, out result, retrys: 5, openClosePort: false, useStrongCheck: false))
+            if (!ExecRequest(packet, 10, out result, rCnt: 5, useStrongSizeCheck: false))
             {
                 CurrentAction = "Не удаётся прочитать параметры";
                 SetField("CurrentAction");
@@ -787,10 +787,10 @@ namespace EL3100Config
             Encoding.ASCII.GetBytes(cmd).CopyTo(n0, 0);
             List<byte> pp = new List<byte>();
             // A big-endian 1000 comes before the command text in the payload.
-            pp.XFAddUInt16((ushort)1000, Endianness.BigEndian);
+            pp.XFAddUInt16((ushort)1000, Endianness.Big);
             pp.AddRange(n0);
             byte[] packet = ConstructATQuery(0x88, 0, pp.ToArray());
-            if (!ExecRequest(packet, 8, out result, retrys: 1, openClosePort: false, useStrongCheck: false))
+            if (!ExecRequest(packet, 8, out result, rCnt: 1, useStrongSizeCheck: false))
             {
                 return false;
             }
@@ -817,7 +817,7 @@ namespace EL3100Config
             if (!ulong.TryParse(key, out keyNum)) { return false; }
             byte[] n0 = BitConverter.GetBytes(keyNum);
             byte[] packet = ConstructUnlock1103Query(0xAA, 0, n0);
-            if (!ExecRequest(packet, 8, out result, retrys: 1, openClosePort: false, useStrongCheck: true))
+            if (!ExecRequest(packet, 8, out result, rCnt: 1, useStrongSizeCheck: true))
             {
                 return false;
             }

@@ -54,6 +54,7 @@ namespace EL3100Config
         RHR_Unlock = 0x20,
         RHR_InterfaceActivityTime = 0x21,
         RHR_GPRSClass = 0x22,
+        RHR_DeviceStatus2 = 0x23,
         RHR_SMS_NOTIFICATION_PARAMS = 0x2F,
         /// <summary>
         /// 0xFF sits at the top of the one-byte range, well away from real parameter ids.

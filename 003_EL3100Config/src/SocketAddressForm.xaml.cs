@@ -1,6 +1,5 @@
 using MahApps.Metro.Controls.Dialogs;
 using System.Windows;
-using TestLib;
 
 namespace EL3100Config
 {

@@ -1,0 +1,6 @@
+namespace exSystem
+{
+    public class Console
+    {
+    }
+}

@@ -1,0 +1,48 @@
+using System.ExNet;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using PeltaDor;
+using Xunit;
+using ExNetworkStream = System.ExNet.Sockets.NetworkStream;
+
+namespace Tests
+{
+    public class NetworkStreamTests
+    {
+        /// <summary>
+        /// A connected pair over loopback: the client socket and the listener's accepted socket.
+        /// </summary>
+        private static (Socket client, Socket server) Connect()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            client.Connect((IPEndPoint)listener.LocalEndpoint);
+            var server = listener.AcceptSocket();
+            listener.Stop();
+            return (client, server);
+        }
+
+        private static byte[] Receive(Socket socket, int count)
+        {
+            var buffer = new byte[count];
+            for (int got = 0; got < count;) got += socket.Receive(buffer, got, count - got, SocketFlags.None);
+            return buffer;
+        }
+
+        [Fact]
+        public void Write_WrapsDataInTunnelFrame()
+        {
+            var (client, server) = Connect();
+            using (var stream = new ExNetworkStream(client, Speed.Br57600, Mode.Cp_8N1, PortInterface.Rs485, 1000))
+            {
+                stream.Write(new byte[] { 0x10, 0x20, 0x30 }, 0, 3);
+                var frame = Receive(server, 14);
+                Assert.Equal(new byte[] { 1, 69, 1, 7, 3, 0x03, 0xE8, 0x00, 0x03, 0x10, 0x20, 0x30 }, frame.Take(12));
+                Assert.True(CRC.XFCheckCRC_IBM(frame, 0, frame.Length));
+            }
+            server.Dispose();
+        }
+    }
+}
