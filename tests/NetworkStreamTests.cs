@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ExNet;
 using System.Linq;
 using System.Net;
@@ -41,6 +42,45 @@ namespace Tests
                 var frame = Receive(server, 14);
                 Assert.Equal(new byte[] { 1, 69, 1, 7, 3, 0x03, 0xE8, 0x00, 0x03, 0x10, 0x20, 0x30 }, frame.Take(12));
                 Assert.True(CRC.XFCheckCRC_IBM(frame, 0, frame.Length));
+            }
+            server.Dispose();
+        }
+        private static byte[] Reply(byte crcChange)
+        {
+            var reply = new List<byte> { 1, 69, 0x00, 0x03, 0x0A, 0x0B, 0x0C };
+            reply.AddRange(CRC.XFCRC_IBM(reply, 0, reply.Count));
+            reply[reply.Count - 1] ^= crcChange;
+            return reply.ToArray();
+        }
+
+        [Theory]
+        [InlineData(0, 3)]
+        [InlineData(0xFF, 0)]
+        public void Read_ReturnsPayloadLengthOnlyForValidCrc(byte crcChange, int expected)
+        {
+            var (client, server) = Connect();
+            using (var stream = new ExNetworkStream(client, Speed.Br9600, Mode.Cp_8N1, PortInterface.Rs232))
+            {
+                server.Send(Reply(crcChange));
+                var buffer = new byte[5];
+                Assert.Equal(expected, stream.Read(buffer, 0, buffer.Length));
+                Assert.Equal(new byte[] { 0x0A, 0x0B, 0x0C }, buffer.Take(3));
+            }
+            server.Dispose();
+        }
+
+        [Fact]
+        public void WithoutTunnelSettings_BytesPassThrough()
+        {
+            var (client, server) = Connect();
+            using (var stream = new ExNetworkStream(client))
+            {
+                stream.Write(new byte[] { 7, 8, 9 }, 0, 3);
+                Assert.Equal(new byte[] { 7, 8, 9 }, Receive(server, 3));
+                server.Send(new byte[] { 4, 5 });
+                var buffer = new byte[2];
+                Assert.Equal(2, stream.Read(buffer, 0, 2));
+                Assert.Equal(new byte[] { 4, 5 }, buffer);
             }
             server.Dispose();
         }

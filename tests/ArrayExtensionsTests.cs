@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using System.Linq;
+using PeltaDor;
+using Xunit;
+using static PeltaDor.Enums;
+
+namespace Tests
+{
+    public class ArrayExtensionsTests
+    {
+        // Big keeps BitConverter's native order, little-endian on the machines this runs on, and
+        // Little reverses it; the readers read native order, or the reversed bytes with reversed.
+        [Fact]
+        public void AddAndGet_RoundTripInBothOrders()
+        {
+            var big = new List<byte>();
+            big.XFAddInt16(-2, Endianness.Big);
+            big.XFAddUInt16(0x0102, Endianness.Big);
+            big.XFAddInt32(-3, Endianness.Big);
+            big.XFAddUInt32(0x01020304, Endianness.Big);
+            big.XFAddInt64(-4, Endianness.Big);
+            big.XFAddUInt64(0x0102030405060708, Endianness.Big);
+            Assert.Equal(new byte[] { 0x02, 0x01 }, big.Skip(2).Take(2));
+            Assert.Equal(-2, big.XFGetInt16(0));
+            Assert.Equal(0x0102, big.XFGetUInt16(2));
+            Assert.Equal(-3, big.XFGetInt32(4));
+            Assert.Equal(0x01020304u, big.XFGetUInt32(8));
+            Assert.Equal(-4L, big.XFGetInt64(12));
+            Assert.Equal(0x0102030405060708ul, big.XFGetUInt64(20));
+
+            var little = new List<byte>();
+            little.XFAddInt16(-2, Endianness.Little);
+            little.XFAddUInt16(0x0102, Endianness.Little);
+            little.XFAddInt32(-3, Endianness.Little);
+            little.XFAddUInt32(0x01020304, Endianness.Little);
+            little.XFAddInt64(-4, Endianness.Little);
+            little.XFAddUInt64(0x0102030405060708, Endianness.Little);
+            Assert.Equal(new byte[] { 0x01, 0x02 }, little.Skip(2).Take(2));
+            Assert.Equal(-2, little.XFGetInt16(0, true));
+            Assert.Equal(0x0102, little.XFGetUInt16(2, true));
+            Assert.Equal(-3, little.XFGetInt32(4, true));
+            Assert.Equal(0x01020304u, little.XFGetUInt32(8, true));
+            Assert.Equal(-4L, little.XFGetInt64(12, true));
+            Assert.Equal(0x0102030405060708ul, little.XFGetUInt64(20, true));
+        }
+
+        [Fact]
+        public void GetSingle_ReadsBothOrders()
+        {
+            var bytes = BitConverter.GetBytes(1.5f);
+            Assert.Equal(1.5f, bytes.XFGetSingle(0));
+            Assert.Equal(1.5f, bytes.Reverse().ToArray().XFGetSingle(0, true));
+        }
+
+        [Fact]
+        public void GetInt24_FirstByteLowOrHighWhenReversed()
+        {
+            var bytes = new byte[] { 0xFF, 0x01, 0x02, 0x03 };
+            Assert.Equal(0x030201, bytes.XFGetInt24(1));
+            Assert.Equal(0x010203, bytes.XFGetInt24(1, true));
+        }
+
+        [Fact]
+        public void SplitIntoLengths_LeavesShortLastPiece()
+        {
+            Assert.Equal(new[] { "abc", "def", "g" }, "abcdefg".XFSplitIntoLengths(3));
+        }
+
+        [Fact]
+        public void Bcd_ConvertsBothWays()
+        {
+            Assert.Equal(45, ((byte)0x45).XFConvertBCDToByte());
+            Assert.Equal(0x45, ((byte)45).XFConvertByteToBCD());
+            Assert.Equal(new byte[] { 12, 99 }, new byte[] { 0x12, 0x99 }.XFConverBCDToByteSequence());
+        }
+
+        private class Item : ICloneable
+        {
+            public int? Number { get; set; }
+            public string Text { get; set; }
+            public object Clone() => new Item { Number = Number, Text = Text };
+        }
+
+        [Fact]
+        public void Clone_GivesCopies()
+        {
+            var source = new List<Item> { new Item { Number = 1, Text = "a" } };
+            var copy = source.Clone().Single();
+            Assert.NotSame(source[0], copy);
+            Assert.Equal("a", copy.Text);
+        }
+
+        [Fact]
+        public void ToDataTable_UnwrapsNullableAndStoresDbNull()
+        {
+            var table = new[] { new Item { Number = 5, Text = null }, new Item { Number = null, Text = "b" } }.ToDataTable("items");
+            Assert.Equal("items", table.TableName);
+            Assert.Equal(typeof(int), table.Columns["Number"].DataType);
+            Assert.Equal(5, table.Rows[0]["Number"]);
+            Assert.Equal(DBNull.Value, table.Rows[0]["Text"]);
+            Assert.Equal(DBNull.Value, table.Rows[1]["Number"]);
+        }
+
+        [Fact]
+        public void InsertRange_RaisesOneReset()
+        {
+            var collection = new RangeEnabledObservableCollection<int>();
+            var events = new List<NotifyCollectionChangedAction>();
+            collection.CollectionChanged += (s, e) => events.Add(e.Action);
+            collection.InsertRange(new[] { 1, 2, 3 });
+            Assert.Equal(new[] { NotifyCollectionChangedAction.Reset }, events);
+            Assert.Equal(new[] { 1, 2, 3 }, collection);
+        }
+    }
+}
