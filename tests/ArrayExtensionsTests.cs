@@ -13,38 +13,25 @@ namespace Tests
     {
         // Big keeps BitConverter's native order, little-endian on the machines this runs on, and
         // Little reverses it; the readers read native order, or the reversed bytes with reversed.
-        [Fact]
-        public void AddAndGet_RoundTripInBothOrders()
+        [Theory]
+        [InlineData(Endianness.Big, false, new byte[] { 0x02, 0x01 })]
+        [InlineData(Endianness.Little, true, new byte[] { 0x01, 0x02 })]
+        public void AddAndGet_RoundTripInBothOrders(Endianness order, bool reversed, byte[] uint16Bytes)
         {
-            var big = new List<byte>();
-            big.XFAddInt16(-2, Endianness.Big);
-            big.XFAddUInt16(0x0102, Endianness.Big);
-            big.XFAddInt32(-3, Endianness.Big);
-            big.XFAddUInt32(0x01020304, Endianness.Big);
-            big.XFAddInt64(-4, Endianness.Big);
-            big.XFAddUInt64(0x0102030405060708, Endianness.Big);
-            Assert.Equal(new byte[] { 0x02, 0x01 }, big.Skip(2).Take(2));
-            Assert.Equal(-2, big.XFGetInt16(0));
-            Assert.Equal(0x0102, big.XFGetUInt16(2));
-            Assert.Equal(-3, big.XFGetInt32(4));
-            Assert.Equal(0x01020304u, big.XFGetUInt32(8));
-            Assert.Equal(-4L, big.XFGetInt64(12));
-            Assert.Equal(0x0102030405060708ul, big.XFGetUInt64(20));
-
-            var little = new List<byte>();
-            little.XFAddInt16(-2, Endianness.Little);
-            little.XFAddUInt16(0x0102, Endianness.Little);
-            little.XFAddInt32(-3, Endianness.Little);
-            little.XFAddUInt32(0x01020304, Endianness.Little);
-            little.XFAddInt64(-4, Endianness.Little);
-            little.XFAddUInt64(0x0102030405060708, Endianness.Little);
-            Assert.Equal(new byte[] { 0x01, 0x02 }, little.Skip(2).Take(2));
-            Assert.Equal(-2, little.XFGetInt16(0, true));
-            Assert.Equal(0x0102, little.XFGetUInt16(2, true));
-            Assert.Equal(-3, little.XFGetInt32(4, true));
-            Assert.Equal(0x01020304u, little.XFGetUInt32(8, true));
-            Assert.Equal(-4L, little.XFGetInt64(12, true));
-            Assert.Equal(0x0102030405060708ul, little.XFGetUInt64(20, true));
+            var bytes = new List<byte>();
+            bytes.XFAddInt16(-2, order);
+            bytes.XFAddUInt16(0x0102, order);
+            bytes.XFAddInt32(-3, order);
+            bytes.XFAddUInt32(0x01020304, order);
+            bytes.XFAddInt64(-4, order);
+            bytes.XFAddUInt64(0x0102030405060708, order);
+            Assert.Equal(uint16Bytes, bytes.Skip(2).Take(2));
+            Assert.Equal(-2, bytes.XFGetInt16(0, reversed));
+            Assert.Equal(0x0102, bytes.XFGetUInt16(2, reversed));
+            Assert.Equal(-3, bytes.XFGetInt32(4, reversed));
+            Assert.Equal(0x01020304u, bytes.XFGetUInt32(8, reversed));
+            Assert.Equal(-4L, bytes.XFGetInt64(12, reversed));
+            Assert.Equal(0x0102030405060708ul, bytes.XFGetUInt64(20, reversed));
         }
 
         [Fact]
