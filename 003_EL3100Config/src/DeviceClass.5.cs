@@ -97,6 +97,7 @@ namespace EL3100Config
             // The same word is read a second time so the flag can be taken from bit 31 alone.
             UseRelayFix = (PeltaDor.ArrayExtensions.XFGetUInt32(readed, 2, false) & 0x80000000) != 0;
             SetField("USARTTimeout");
+            SetField("UseRelayFix");
 
 
             if (level == ReadLevel.ReadAll)
@@ -291,7 +292,7 @@ namespace EL3100Config
                     SetField("LockCode");
                     SetField("SMSCenterNumber");
                     SetField("AutoDetectNetworkSettings");
-                    SetField("PreferedSIM");
+                    SetField("PreferedSim");
                     SetField("EdgeEnabled");
                     SetField("GPRSClass");
 
@@ -982,7 +983,7 @@ namespace EL3100Config
                 SetField("LockCode");
                 SetField("SMSCenterNumber");
                 SetField("AutoDetectNetworkSettings");
-                SetField("PreferedSIM");
+                SetField("PreferedSim");
                 SetField("APNLength");
                 SetField("LoginLength");
                 SetField("PasswordLength");

@@ -359,7 +359,7 @@ namespace EL3100Config
 
         #region Query executing functions
 
-        private MainWindow Window = new MainWindow();
+        private MainWindow Window = (MainWindow)System.Windows.Application.Current.MainWindow;
 
         /// <summary>
         /// Executes query.

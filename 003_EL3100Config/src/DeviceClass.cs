@@ -70,7 +70,7 @@ namespace EL3100Config
         public byte Socket3Interface { get; set; }
         public byte ServerInterface { get; set; }
         public byte ServerInterface2 { get; set; }
-        public byte Socket1Protocol { get; set; }
+        public byte Socket1Protocol { get; set; } = 0x68;
         public byte Socket2Enabled { get; set; }
         public byte Socket3Enabled { get; set; }
         public byte ServerEnabled { get; set; }
