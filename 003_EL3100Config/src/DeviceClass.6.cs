@@ -384,16 +384,17 @@ namespace EL3100Config
                     // earlier bytes stay.
                     respList.Clear();
                     Console.WriteLine(">>>{0}", BitConverter.ToString(query.ToArray()));
-                    SerialPort.Write(query, 0, query.Length);
+                    if (Client != null) Client.GetStream().Write(query, 0, query.Length);
+                    else SerialPort.Write(query, 0, query.Length);
                 }
                 var t = 0;
                 while (t < 600)
                 {
                     Thread.Sleep(10);
                     Console.Write('.');
-                    if (SerialPort.BytesToRead > 0)
+                    if ((Client != null ? Client.Available : SerialPort.BytesToRead) > 0)
                     {
-                        var cnt = SerialPort.Read(buffer, 0, 2048);
+                        var cnt = Client != null ? Client.GetStream().Read(buffer, 0, 2048) : SerialPort.Read(buffer, 0, 2048);
                         respList.AddRange(buffer.Take(cnt));
                         Console.WriteLine("{1}<{0}", BitConverter.ToString(respList.ToArray()), respList.Count);
                     }

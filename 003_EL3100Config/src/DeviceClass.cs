@@ -9,6 +9,7 @@ using System.Threading;
 using PeltaDor;
 using static PeltaDor.Enums;
 using System.IO.Ports;
+using System.Net.Sockets;
 using System.Collections;
 
 namespace EL3100Config
@@ -18,7 +19,7 @@ namespace EL3100Config
         public SerialPort SerialPort { get; set; }
         public int? Model { get; set; }
         public bool DemoMode { get; set; }
-        public SerialPort Client;
+        public TcpClient Client;
         public void Init() { }
 
         public string IMEILow
@@ -196,9 +197,10 @@ namespace EL3100Config
 
         /// <summary>
         /// This clears identity and status fields and notifies the view, so stale values from a
-        /// previous device are not shown. It always returns false.
+        /// previous device are not shown, then connects Client to the controller at address
+        /// ("host:port"). It returns whether the connection was made.
         /// </summary>
-        public bool ConstructSocket()
+        public bool ConstructSocket(string address)
         {
             CurrentAction = "Подключение к контроллеру";
             SetField("CurrentAction");
@@ -225,7 +227,17 @@ namespace EL3100Config
             SetField("RS232Status");
             SetField("RS485Status");
             SetField("Status");
-            return false;
+            try
+            {
+                int colon = address.LastIndexOf(':');
+                Client = new TcpClient(address.Substring(0, colon), int.Parse(address.Substring(colon + 1)));
+                return true;
+            }
+            catch (Exception)
+            {
+                Client = null;
+                return false;
+            }
         }
 
         public void RefreshIdentFields()

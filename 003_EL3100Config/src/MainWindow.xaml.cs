@@ -452,36 +452,57 @@ namespace EL3100Config
             });
 
             dialog.OK.Click += new RoutedEventHandler(async (o, ex) => {
-                // "No device mode" opens no port. It only sets demoMode, and every device-touching
-                // handler returns early when demoMode is set.
-                if (dialog.SerialPortName.Text == "No device mode")
+                // "No device mode" opens no port. It only sets demoMode, here and in devClass, and
+                // every device-touching handler returns early when demoMode is set.
+                if (dialog.ConnectionMode.SelectedIndex == 0 && dialog.SerialPortName.Text == "No device mode")
                 {
                     demoMode = true;
+                    devClass.DemoMode = true;
                     ServerModeTab1.Visibility = Visibility.Visible;
                     ServerModeTab2.Visibility = Visibility.Visible;
 
                 } else
                 {
                     // ConnectionResult is reset to 0 on each attempt. It is set to 1 whenever the
-                    // port cannot be opened or the first full read fails.
+                    // port cannot be opened, the address does not connect or the first full read
+                    // fails.
                     dialog.ConnectionResult = 0;
-                    selectedPortName = dialog.SerialPortName.Text;
-                    // The port is opened at a fixed 115200 baud.
-                    var sp = new System.IO.Ports.SerialPort(selectedPortName, 115200);
-                    try
+                    System.IO.Ports.SerialPort sp = null;
+                    if (dialog.ConnectionMode.SelectedIndex == 1)
                     {
-                        sp.Open();
+                        // Network mode connects to the controller at the address typed in the
+                        // dialog; the frames are the same as on the serial port.
+                        string address = dialog.NetworkAddress.Text;
+                        bool connected = false;
+                        await Task.Factory.StartNew(() => { connected = devClass.ConstructSocket(address); });
+                        if (!connected)
+                        {
+                            Console.WriteLine("Fail!");
+                            dialog.ConnectionResult = 1;
+                            ex.Handled = false;
+                            return;
+                        }
                     }
-                    catch
+                    else
                     {
-                        Console.WriteLine("Fail!");
-                        dialog.ConnectionResult = 1;
-                        // On failure the handler returns before HideMetroDialogAsync, so the
-                        // selection dialog stays open for another attempt.
-                        ex.Handled = false;
-                        return;
+                        selectedPortName = dialog.SerialPortName.Text;
+                        // The port is opened at a fixed 115200 baud.
+                        sp = new System.IO.Ports.SerialPort(selectedPortName, 115200);
+                        try
+                        {
+                            sp.Open();
+                        }
+                        catch
+                        {
+                            Console.WriteLine("Fail!");
+                            dialog.ConnectionResult = 1;
+                            // On failure the handler returns before HideMetroDialogAsync, so the
+                            // selection dialog stays open for another attempt.
+                            ex.Handled = false;
+                            return;
+                        }
+                        devClass.SerialPort = sp;
                     }
-                    devClass.SerialPort = sp;
                     bool result = false;
                     // The full read blocks on the serial port, so it runs off the UI thread while
                     // the dialog awaits it.
@@ -496,8 +517,10 @@ namespace EL3100Config
                         Console.WriteLine("Fail!");
                         dialog.ConnectionResult = 1;
                         ex.Handled = false;
-                        // The port is closed after a failed read, so a retry can open it again.
-                        sp.Close();
+                        // The port or connection is closed after a failed read, so a retry can
+                        // open it again.
+                        if (sp != null) sp.Close();
+                        else { devClass.Client.Close(); devClass.Client = null; }
                         return;
                     }
 
@@ -1564,10 +1587,11 @@ namespace EL3100Config
         
 
         /// <summary>
-        /// Sends the text as an AT command. There is no demoMode check and polling is not blocked.
+        /// Sends the text as an AT command. Polling is not blocked.
         /// </summary>
         private void AT_Click(object sender, RoutedEventArgs e)
         {
+            if (demoMode) return;
             devClass.SendATCMD(CoreCMD.Text);
         }
 
@@ -1600,6 +1624,7 @@ namespace EL3100Config
         /// </summary>
         private async void ForceRS232(object sender, RoutedEventArgs e)
         {
+            if (demoMode) return;
             updateBlocked = true;
             ReadSplitterSettings.IsEnabled = false;
             await Task.Factory.StartNew(() => devClass.WriteRelayStatus(0xFF));
@@ -1609,6 +1634,7 @@ namespace EL3100Config
 
         private async void ForceRS232RS232(object sender, RoutedEventArgs e)
         {
+            if (demoMode) return;
             updateBlocked = true;
             ReadSplitterSettings.IsEnabled = false;
             await Task.Factory.StartNew(() => devClass.WriteRelayStatus(0x00));

@@ -65,11 +65,15 @@ namespace EL3100Config
             {
                 if (SpLabel != null) SpLabel.Visibility = Visibility.Visible;
                 if (SerialPortName != null) SerialPortName.Visibility = Visibility.Visible;
+                if (AddressLabel != null) AddressLabel.Visibility = Visibility.Collapsed;
+                if (NetworkAddress != null) NetworkAddress.Visibility = Visibility.Collapsed;
             }
             else
             {
                 if(SpLabel != null) SpLabel.Visibility = Visibility.Collapsed;
                 if (SerialPortName != null) SerialPortName.Visibility = Visibility.Collapsed;
+                if (AddressLabel != null) AddressLabel.Visibility = Visibility.Visible;
+                if (NetworkAddress != null) NetworkAddress.Visibility = Visibility.Visible;
             }
         }
     }
