@@ -612,6 +612,21 @@ namespace EL3100Config
         }
 
         /// <summary>
+        /// Runs the Write button of every section whose tab is shown, each through its own
+        /// handler, so each keeps its own firmware and write-key checks.
+        /// </summary>
+        private void WriteSettings_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (var write in new[] { WriteNetworkSettings, WriteSMSSettings, WriteSocket1Settings, WriteSocket2Settings, WriteSocket3Settings,
+                WriteSocketEventSettings, WriteServerSettings, WriteServerSettings2, WriteSplitterSettings })
+            {
+                DependencyObject tab = write;
+                while (!(tab is TabItem)) tab = LogicalTreeHelper.GetParent(tab);
+                if (((TabItem)tab).Visibility == Visibility.Visible) write.PerformClick();
+            }
+        }
+
+        /// <summary>
         /// Firmware update. The picker accepts only *.40065_zen files. Polling and the read/update
         /// buttons stay disabled for the whole update.
         /// </summary>
@@ -1433,9 +1448,45 @@ namespace EL3100Config
             await DialogManager.ShowMetroDialogAsync(this, sgf);
         }
 
-        private void SocketEventSGenerateSMS_Click(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// Builds the SMS commands for the event server, slot 5. The event server has no port
+        /// settings, so no W7 or WL is sent; otherwise the same rules apply as for server 2.
+        /// </summary>
+        private async void SocketEventSGenerateSMS_Click(object sender, RoutedEventArgs e)
         {
+            bool replyEnabled = true;
+            var sgf = new SMSGenForm();
+            sgf.Title = "Event server config SMS";
+            List<KeyValuePair<string, string>> sms = new List<KeyValuePair<string, string>>();
 
+            var addresses = SocketEventServers.Text.Split(new char[] { '\t', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+
+            for (int i = 0; i < addresses.Length; i++)
+            {
+                sms.Add(new KeyValuePair<string, string>(string.Format($">W4{(replyEnabled?1:0)};5;{i};{addresses[i].Replace(':', ';')};{SocketEventEnabled.SelectedIndex}!"), string.Format($"Set Event server address {i + 1} to {addresses[i]} ({(SocketEventEnabled.SelectedIndex > 0 ? "enabled" : "disabled")})")));
+            }
+
+            sms.Add(new KeyValuePair<string, string>(string.Format($">W3{(replyEnabled ? 1 : 0)};5;{SocketEventsProtocol.SelectedValue}!"),
+                   string.Format($"Set Event server " + SocketEventsProtocol.Text + " protocol")
+                   ));
+            UInt32 schedulerMask = 0;
+
+            if (SocketEventScheduler.Text.Contains("Always online"))
+                schedulerMask = 0xFFFFFFFF;
+            else
+            {
+                var values = SocketEventScheduler.Text.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (var val in values) { schedulerMask += (UInt32)(1 << int.Parse(val)); }
+            }
+            sgf.SMSText.ItemsSource = sms;
+            sgf.Close.Click += new RoutedEventHandler((o, ex) => DialogManager.HideMetroDialogAsync(this, sgf));
+            sms.Add(new KeyValuePair<string, string>(string.Format($">W9{(replyEnabled ? 1 : 0)};5;{schedulerMask}!"),
+                "Set Event server scheduler"));
+            sms.Add(new KeyValuePair<string, string>(string.Format($">S1!"),
+                "Save settings"));
+            sms.Add(new KeyValuePair<string, string>(string.Format($">R!"),
+               "Reboot device"));
+            await DialogManager.ShowMetroDialogAsync(this, sgf);
         }
 
         /// <summary>
