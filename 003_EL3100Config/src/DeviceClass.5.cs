@@ -925,8 +925,8 @@ namespace EL3100Config
                     } else
                     {
                         SMSCenterNumber = Encoding.ASCII.GetString(readed, 2, 20).Replace("\0", "").Replace("ÿ","");
+                        Console.WriteLine("SMSC: {0}", BitConverter.ToString(readed));
                     }
-                    Console.WriteLine("SMSC: {0}", BitConverter.ToString(readed));
 
                 }
 

@@ -165,9 +165,10 @@ namespace EL3100Config
             // At firmware representation 66419 or later, mode 6 is sent as mode 7, so sizes go out
             // as two bytes.
             if (fwVerIntRepr >= 66419 && mode == 0x06) mode = 7;
-            // The count byte is taken before the loop, so a locked parameter skipped for an
-            // unparsable key still counts here and the header no longer matches the body.
+            // The count byte is set after the loop to the number of parameters actually sent,
+            // since a locked parameter is skipped for an unparsable key.
             var result = new List<Byte>() { mode, (Byte)parameters.Length, connection };
+            int skipped = 0;
             foreach (var param in parameters)
             {
                 // From firmware 66419, locked parameters carry an 8-byte key before the value, and
@@ -177,7 +178,7 @@ namespace EL3100Config
                     UInt64 KEY = 0;
                     // A key that does not parse as an unsigned 64-bit decimal drops this parameter
                     // and keeps the others.
-                    if(!UInt64.TryParse(key, out KEY)) continue;
+                    if(!UInt64.TryParse(key, out KEY)) { skipped++; continue; }
                     // BitConverter uses machine byte order, which is little-endian on the usual
                     // .NET Framework targets, unlike the big-endian size field.
                     var keyBytes = BitConverter.GetBytes(KEY);
@@ -195,6 +196,7 @@ namespace EL3100Config
                     result.AddRange(param.Value);
                 }
             }
+            result[1] = (Byte)(parameters.Length - skipped);
             result.AddCrc16();
             Console.WriteLine(">>>{0}", BitConverter.ToString(result.ToArray()));
             return result.ToArray();
@@ -208,12 +210,13 @@ namespace EL3100Config
         {
             Console.WriteLine("bt");
             var result = new List<Byte>() { mode, (Byte)parameters.Length, connection };
+            int skipped = 0;
             foreach (var p in parameters) {
 
                 if (LockedParams.Contains(p.Parameter) && fwVerIntRepr >= 66419)
                 {
                     UInt64 KEY = 0;
-                    if (!UInt64.TryParse(key, out KEY)) continue;
+                    if (!UInt64.TryParse(key, out KEY)) { skipped++; continue; }
                     var keyBytes = BitConverter.GetBytes(KEY);
                     result.Add((Byte)p.Parameter);
                     // E.g. Size 20 plus the 8 key bytes gives 28, sent as 00 1C.
@@ -228,6 +231,7 @@ namespace EL3100Config
                     result.AddRange(p.Value);
                 }
             }
+            result[1] = (Byte)(parameters.Length - skipped);
             result.AddCrc16();
             Console.WriteLine(">>>{0}", BitConverter.ToString(result.ToArray()));
             return result.ToArray();
