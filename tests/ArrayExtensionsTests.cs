@@ -11,11 +11,11 @@ namespace Tests
 {
     public class ArrayExtensionsTests
     {
-        // Big keeps BitConverter's native order, little-endian on the machines this runs on, and
-        // Little reverses it; the readers read native order, or the reversed bytes with reversed.
+        // Big adds the high byte first and Little the low byte first; the readers read native
+        // order, little-endian on the machines this runs on, or the reversed bytes with reversed.
         [Theory]
-        [InlineData(Endianness.Big, false, new byte[] { 0x02, 0x01 })]
-        [InlineData(Endianness.Little, true, new byte[] { 0x01, 0x02 })]
+        [InlineData(Endianness.Big, true, new byte[] { 0x01, 0x02 })]
+        [InlineData(Endianness.Little, false, new byte[] { 0x02, 0x01 })]
         public void AddAndGet_RoundTripInBothOrders(Endianness order, bool reversed, byte[] uint16Bytes)
         {
             var bytes = new List<byte>();
@@ -35,11 +35,14 @@ namespace Tests
         }
 
         [Fact]
-        public void GetSingle_ReadsBothOrders()
+        public void AddAndGetSingle_FourBytesInBothOrders()
         {
-            var bytes = BitConverter.GetBytes(1.5f);
+            var bytes = new List<byte>();
+            bytes.XFAddSingle(1.5f, Endianness.Little);
+            bytes.XFAddSingle(1.5f);
+            Assert.Equal(8, bytes.Count);
             Assert.Equal(1.5f, bytes.XFGetSingle(0));
-            Assert.Equal(1.5f, bytes.Reverse().ToArray().XFGetSingle(0, true));
+            Assert.Equal(1.5f, bytes.XFGetSingle(4, true));
         }
 
         [Fact]
@@ -53,7 +56,9 @@ namespace Tests
         [Fact]
         public void SplitIntoLengths_LeavesShortLastPiece()
         {
-            Assert.Equal(new[] { "abc", "def", "g" }, "abcdefg".XFSplitIntoLengths(3));
+            var pieces = "abcdefg".XFSplitIntoLengths(3);
+            Assert.Equal(new[] { "abc", "def", "g" }, pieces);
+            Assert.Equal(new[] { "abc", "def", "g" }, pieces);
         }
 
         [Fact]

@@ -36,6 +36,7 @@ namespace Tests
         {
             new TaskArgument { Name = "speed", Value = "9600" },
             new TaskArgument { Name = "speed", Value = "19200", TrNumber = 2 },
+            new TaskArgument { Name = "speed", TrNumber = 4 },
         };
 
         [Fact]
@@ -43,6 +44,7 @@ namespace Tests
         {
             Assert.Equal(9600, Args.GetValue<int>("speed"));
             Assert.Equal(19200, Args.GetValue<int?>("speed", 2));
+            Assert.Null(Args.GetValue<int?>("speed", 4));
             Assert.Throws<ArgumentException>(() => Args.GetValue<int>("mode"));
             Assert.Throws<ArgumentException>(() => Args.GetValue<int>("speed", 3));
         }

@@ -9,7 +9,7 @@ namespace Tests
         [Fact]
         public void ReadRequest_IsAddressFunctionRegisterCountAndCrc()
         {
-            var frame = new ModbusRTUPacketStruct(1, ModbusFunction.READ_HOLDING_REGISTERS, 0, 10, Enums.Endianness.Little).ToArray();
+            var frame = new ModbusRTUPacketStruct(1, ModbusFunction.READ_HOLDING_REGISTERS, 0, 10).ToArray();
             Assert.Equal(new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 0x0A, 0xC5, 0xCD }, frame);
         }
 

@@ -39,10 +39,10 @@ namespace PeltaDor
         /// </example>
         public static void XFAddInt16(this List<byte> source, short value, Enums.Endianness endiannes = Enums.Endianness.Big)
         {
-            // BitConverter writes bytes in the machine's native order, so the bytes added here
-            // follow that order and only the Little branch reverses them. On a little-endian
-            // machine, 0x0102 with Big adds 02 01, and with Little adds 01 02.
-            source.AddRange(endiannes == Enums.Endianness.Big ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
+            // BitConverter writes bytes in the machine's native order, so they are reversed when
+            // that order differs from the one asked for. 0x0102 with Big adds 01 02, and with
+            // Little adds 02 01.
+            source.AddRange((endiannes == Enums.Endianness.Little) == BitConverter.IsLittleEndian ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
         }
 
         /// <summary>
@@ -60,9 +60,9 @@ namespace PeltaDor
         /// </param>
         public static void XFAddInt32(this List<byte> source, int value, Enums.Endianness endiannes = Enums.Endianness.Big)
         {
-            // This appends four bytes in native order unless reversed. The same branch rule as the
-            // 16-bit version applies.
-            source.AddRange(endiannes == Enums.Endianness.Big ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
+            // This appends four bytes in the order asked for. The same branch rule as the 16-bit
+            // version applies.
+            source.AddRange((endiannes == Enums.Endianness.Little) == BitConverter.IsLittleEndian ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
         }
 
         /// <summary>
@@ -80,9 +80,9 @@ namespace PeltaDor
         /// </param>
         public static void XFAddInt64(this List<byte> source, long value, Enums.Endianness endiannes = Enums.Endianness.Big)
         {
-            // This appends eight bytes in native order unless reversed. The same branch rule as
-            // the 16-bit version applies.
-            source.AddRange(endiannes == Enums.Endianness.Big ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
+            // This appends eight bytes in the order asked for. The same branch rule as the 16-bit
+            // version applies.
+            source.AddRange((endiannes == Enums.Endianness.Little) == BitConverter.IsLittleEndian ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
         }
 
         /// <summary>
@@ -101,8 +101,8 @@ namespace PeltaDor
         public static void XFAddUInt16(this List<byte> source, ushort value, Enums.Endianness endiannes = Enums.Endianness.Big)
         {
             // This appends two bytes of the unsigned value. The order comes from BitConverter's
-            // native layout and is reversed when Little is passed.
-            source.AddRange(endiannes == Enums.Endianness.Big ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
+            // native layout and is reversed when it differs from the one asked for.
+            source.AddRange((endiannes == Enums.Endianness.Little) == BitConverter.IsLittleEndian ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace PeltaDor
         {
             // This appends four bytes of the unsigned value. The byte order rule is the same as in
             // the other add methods.
-            source.AddRange(endiannes == Enums.Endianness.Big ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
+            source.AddRange((endiannes == Enums.Endianness.Little) == BitConverter.IsLittleEndian ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
         }
         /// <summary>
         /// Добавляет 8 байтов в массив, используемый endiannes
@@ -141,11 +141,11 @@ namespace PeltaDor
         {
             // This appends eight bytes of the unsigned value. The byte order rule is the same as
             // in the other add methods.
-            source.AddRange(endiannes == Enums.Endianness.Big ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
+            source.AddRange((endiannes == Enums.Endianness.Little) == BitConverter.IsLittleEndian ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
         }
 
         /// <summary>
-        /// Добавляет 8 байтов в массив, используемый endiannes
+        /// Добавляет 4 байта в массив, используемый endiannes
         /// </summary>
         /// <param name="source">
         ///     Массив для добавления
@@ -157,11 +157,11 @@ namespace PeltaDor
         ///     0 - Little
         ///     1 - Big
         /// </param>
-        public static void XFAddSingle(this List<byte> source, ulong value, Enums.Endianness endiannes = Enums.Endianness.Big)
+        public static void XFAddSingle(this List<byte> source, float value, Enums.Endianness endiannes = Enums.Endianness.Big)
         {
-            // The parameter is a ulong, so the ulong overload of GetBytes is chosen and eight
-            // bytes are always appended.
-            source.AddRange(endiannes == Enums.Endianness.Big ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
+            // The parameter is a float, so the float overload of GetBytes is chosen and the four
+            // bytes of the IEEE single are appended.
+            source.AddRange((endiannes == Enums.Endianness.Little) == BitConverter.IsLittleEndian ? BitConverter.GetBytes(value) : BitConverter.GetBytes(value).Reverse());
         }
         /// <summary>
         /// Добавляет массив байтов в массив, размерностью, равной массиву строки
@@ -459,17 +459,11 @@ namespace PeltaDor
         /// </returns>
         public static IEnumerable<String> XFSplitIntoLengths(this string input, int characterCount)
         {
-            // The counter is captured by the query and advanced once per character, so it numbers
-            // the characters 0, 1, 2 and so on. Each call builds a fresh counter.
-            int index = 0;
+            // Select numbers the characters 0, 1, 2 and so on, afresh on each enumeration.
 			// Group key index / characterCount puts consecutive characters in the same chunk.
 			// "abcdefg" with count 3 gives "abc", "def", "g". A characterCount of zero throws
 			// DivideByZeroException when enumerated.
-			return from c in input
-			       select new {
-				       c,
-				       index = index++
-			       } into b
+			return from b in input.Select((c, index) => new { c, index })
 			       group b.c by b.index / characterCount into g
 			       select new string(g.ToArray());
         }
@@ -582,10 +576,12 @@ namespace PeltaDor
             // This throws if a CollectionChanged handler is modifying the collection, just as the
             // built-in Add does.
             CheckReentrancy();
-            // Adding to Items bypasses the per-item notifications. The only notification is the
-            // single Reset below.
+            // Adding to Items bypasses the per-item notifications. The only notifications are the
+            // Count and indexer changes and the single Reset below.
             foreach (var item in items)
                 Items.Add(item);
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             // Reset tells listeners to reread the whole collection, so they do not get one event
             // per item.
             OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.

@@ -170,8 +170,7 @@ namespace PeltaDor
                 // choose which fields appear.
                 if ((Register) != null)
                 {
-                    // Modbus sends registers high byte first. This relies on the Endianness flag
-                    // and BitConverter's native order.
+                    // Modbus sends registers high byte first, which the default Big flag gives.
                     buffer.XFAddUInt16(Register.Value, Endianness);
                 }
                 if (RegisterCount != null)

@@ -22,11 +22,12 @@ namespace PeltaDor
 			// When several arguments share the name and number, the first one wins.
 			TaskArgument field = args.First(arg => (arg.Name == name) && arg.TrNumber == pipeNumber);
             
-            // For Nullable T, the value is converted to the underlying type. A null field.Value
-            // fails in ChangeType for non-nullable value types.
+            // For Nullable T, the value is converted to the underlying type, and a null
+            // field.Value gives null. A null field.Value fails in ChangeType for non-nullable
+            // value types.
             return ((underlyingType == null)
                     ? (T)Convert.ChangeType(field.Value, typeOfField)
-                    : ((field == null) ? default(T) : (T)Convert.ChangeType(field.Value, underlyingType)));
+                    : ((field.Value == null) ? default(T) : (T)Convert.ChangeType(field.Value, underlyingType)));
 
 		}
 		public static VoidAttribute GetAttribute(this System.Reflection.Assembly currentAssembly, string methodName)

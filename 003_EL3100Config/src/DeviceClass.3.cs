@@ -746,9 +746,10 @@ namespace EL3100Config
             if ((level == ReadLevel.ReadSplitterCFG) && (fwVerIntRepr >= 0x1032E))
             {
                 List<byte> wrBuf = new List<byte>();
-                // Two little-endian 16-bit registers: the relay mode, then the relay timeout.
-                wrBuf.XFAddUInt16((ushort)this.RelayMode, Endianness.Little);
-                wrBuf.XFAddUInt16((ushort)this.RelayTimeout, Endianness.Little);
+                // Two big-endian 16-bit registers, as Modbus stores them: the relay mode, then the
+                // relay timeout.
+                wrBuf.XFAddUInt16((ushort)this.RelayMode, Endianness.Big);
+                wrBuf.XFAddUInt16((ushort)this.RelayTimeout, Endianness.Big);
                 var paramBuf = wrBuf.ToArray();
                 // Modbus write of the registers starting at 22. The register count is bytes / 2,
                 // so 4 / 2 = 2. The data is prefixed with its byte count, 4.
