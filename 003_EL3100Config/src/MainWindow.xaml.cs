@@ -1135,14 +1135,17 @@ namespace EL3100Config
                 return;
             }
 
-            // The list record is 0x120 = 288 bytes. The ASCII path starts at offset 0 and a
+            // The list entry is 0x24 = 36 bytes. The ASCII path starts at offset 0 and a
             // little-endian UInt32 82000 sits at offset 32; the rest stays zero.
-            byte[] flData = new byte[0x120];
+            byte[] flData = new byte[0x24];
             Encoding.ASCII.GetBytes("ZenApps\\" + Path.GetFileName(fileName)).CopyTo(flData, 0);
             BitConverter.GetBytes((UInt32)82000).CopyTo(flData, 32);
-            // The record is written at the start of ZenFL.txt, passing 0x206 instead of the 0x210
-            // used elsewhere.
-            var writeResult = devClass.WriteFileData("ZenApps\\ZenFL.txt", 288, flData,0x206);
+            // The entry goes into the first slot that no listed app holds, so the other entries
+            // of ZenFL.txt stay, passing 0x206 instead of the 0x210 used elsewhere.
+            var listed = (AppsItems.ItemsSource as List<AppEntity>) ?? new List<AppEntity>();
+            int slot = 0;
+            while (listed.Any(a => a.AppNumber == slot)) slot++;
+            var writeResult = devClass.WriteFileData("ZenApps\\ZenFL.txt", 36, flData, (UInt16)(slot * 36), 0x206);
             devClass.UpdateZVM();
             updateBlocked = false;
         }
@@ -1154,7 +1157,7 @@ namespace EL3100Config
         private void NavigateFileSystem(object sender, MouseButtonEventArgs e)
         {
             if (demoMode) return;
-            var selectedItem = (FileSystemItems.SelectedItem as FileEntity);
+            var selectedItem = (((DataGrid)sender).SelectedItem as FileEntity);
             if (selectedItem == null) return;
             updateBlocked = true;
             Console.WriteLine(BitConverter.ToString(Encoding.ASCII.GetBytes(selectedItem.Name)));
@@ -1195,6 +1198,8 @@ namespace EL3100Config
         void FillAppInfo(ref AppEntity app)
         {
             var result = devClass.ReadFileData((app.AppFileName), 0x56, 0x800, true);
+            // An app file that cannot be read keeps only its list fields.
+            if (result == null) return;
             byte speedcode = result[1];
             byte formatcode = result[2];
             byte interfacecode = result[3];
@@ -1311,19 +1316,21 @@ namespace EL3100Config
         /// <summary>
         /// Removing an app clears its 36-byte list slot and its 4-byte slot in Index.idx, deletes
         /// the app and archive files, refreshes the app runtime, then re-reads the list. Unlike the
-        /// other device actions, this handler has no demoMode check and does not set updateBlocked.
+        /// other device actions, this handler has no demoMode check.
         /// </summary>
         private void RemoveApp_Click(object sender, RoutedEventArgs e)
         {
             var selectedItem = (AppsItems.SelectedItem as AppEntity);
             if (selectedItem != null)
             {
+                updateBlocked = true;
                 var itemNumber = selectedItem.AppNumber;
                 var delResult = devClass.WriteFileData("ZenApps\\ZenFL.txt", 36, new byte[36], (ushort)(itemNumber * 36), 0x210);
                 var delIndex = devClass.WriteFileData("ZenApps\\Index.idx", 4, new byte[4], (ushort)(itemNumber * 4), 0x210);
                 devClass.DeleteFile(selectedItem.AppFileName);
                 devClass.DeleteFile(selectedItem.ArcFileName);
                 devClass.UpdateZVM();
+                updateBlocked = false;
                 ReadAppList.PerformClick();
             }
         }
@@ -1650,12 +1657,12 @@ namespace EL3100Config
 
         private void WriteSplitterSettings_Click(object sender, RoutedEventArgs e)
         {
-            if (demoMode) return;
+            if (demoMode || !uint.TryParse(USARTTimeout.Text, out uint timeout)) return;
             updateBlocked = true;
             // The timeout is parsed as an unsigned number and "Fix relay" is carried in bit 31.
-            // Example: 500 with the box ticked gives 0x800001F4. Non-numeric text throws before
-            // anything is written.
-            devClass.USARTTimeout = uint.Parse(USARTTimeout.Text) | (FixRelay.IsChecked.GetValueOrDefault() ? 0x80000000 : 0);
+            // Example: 500 with the box ticked gives 0x800001F4. Empty or non-numeric text writes
+            // nothing.
+            devClass.USARTTimeout = timeout | (FixRelay.IsChecked.GetValueOrDefault() ? 0x80000000 : 0);
             devClass.WriteParameters(ReadLevel.ReadSplitterCFG, null, WriteKey.Text);
             updateBlocked = false;
         }

@@ -165,37 +165,37 @@ namespace EL3100Config
 
         }
         /// <summary>
-        /// Applies the low 24 bits to the boxes, with bit NN going to box tmNN. Bits above 23 are
-        /// ignored.
+        /// Applies the low 24 bits to the boxes, with bit NN checking or clearing box tmNN. Bits
+        /// above 23 are ignored.
         /// </summary>
         public void Update(uint mask)
         {
-            if ((mask & 0x1) != 0) tm00.IsChecked = true;
-            if ((mask & 0x2) != 0) tm01.IsChecked = true;
-            if ((mask & 0x4) != 0) tm02.IsChecked = true;
-            if ((mask & 0x8) != 0) tm03.IsChecked = true;
-            if ((mask & 0x10) != 0) tm04.IsChecked = true;
-            if ((mask & 0x20) != 0) tm05.IsChecked = true;
-            if ((mask & 0x40) != 0) tm06.IsChecked = true;
-            if ((mask & 0x80) != 0) tm07.IsChecked = true;
+            tm00.IsChecked = (mask & 0x1) != 0;
+            tm01.IsChecked = (mask & 0x2) != 0;
+            tm02.IsChecked = (mask & 0x4) != 0;
+            tm03.IsChecked = (mask & 0x8) != 0;
+            tm04.IsChecked = (mask & 0x10) != 0;
+            tm05.IsChecked = (mask & 0x20) != 0;
+            tm06.IsChecked = (mask & 0x40) != 0;
+            tm07.IsChecked = (mask & 0x80) != 0;
 
-            if ((mask & 0x100) != 0) tm08.IsChecked = true;
-            if ((mask & 0x200) != 0) tm09.IsChecked = true;
-            if ((mask & 0x400) != 0) tm10.IsChecked = true;
-            if ((mask & 0x800) != 0) tm11.IsChecked = true;
-            if ((mask & 0x1000) != 0) tm12.IsChecked = true;
-            if ((mask & 0x2000) != 0) tm13.IsChecked = true;
-            if ((mask & 0x4000) != 0) tm14.IsChecked = true;
-            if ((mask & 0x8000) != 0) tm15.IsChecked = true;
+            tm08.IsChecked = (mask & 0x100) != 0;
+            tm09.IsChecked = (mask & 0x200) != 0;
+            tm10.IsChecked = (mask & 0x400) != 0;
+            tm11.IsChecked = (mask & 0x800) != 0;
+            tm12.IsChecked = (mask & 0x1000) != 0;
+            tm13.IsChecked = (mask & 0x2000) != 0;
+            tm14.IsChecked = (mask & 0x4000) != 0;
+            tm15.IsChecked = (mask & 0x8000) != 0;
 
-            if ((mask & 0x10000) != 0) tm16.IsChecked = true;
-            if ((mask & 0x20000) != 0) tm17.IsChecked = true;
-            if ((mask & 0x40000) != 0) tm18.IsChecked = true;
-            if ((mask & 0x80000) != 0) tm19.IsChecked = true;
-            if ((mask & 0x100000) != 0) tm20.IsChecked = true;
-            if ((mask & 0x200000) != 0) tm21.IsChecked = true;
-            if ((mask & 0x400000) != 0) tm22.IsChecked = true;
-            if ((mask & 0x800000) != 0) tm23.IsChecked = true;
+            tm16.IsChecked = (mask & 0x10000) != 0;
+            tm17.IsChecked = (mask & 0x20000) != 0;
+            tm18.IsChecked = (mask & 0x40000) != 0;
+            tm19.IsChecked = (mask & 0x80000) != 0;
+            tm20.IsChecked = (mask & 0x100000) != 0;
+            tm21.IsChecked = (mask & 0x200000) != 0;
+            tm22.IsChecked = (mask & 0x400000) != 0;
+            tm23.IsChecked = (mask & 0x800000) != 0;
         }
     }
 }
