@@ -3,6 +3,7 @@ using System.ExNet;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using PeltaDor;
 using Xunit;
 using ExNetworkStream = System.ExNet.Sockets.NetworkStream;
@@ -42,6 +43,9 @@ namespace Tests
                 var frame = Receive(server, 14);
                 Assert.Equal(new byte[] { 1, 69, 1, 7, 3, 0x03, 0xE8, 0x00, 0x03, 0x10, 0x20, 0x30 }, frame.Take(12));
                 Assert.True(CRC.XFCheckCRC_IBM(frame, 0, frame.Length));
+                // Only the count bytes from offset are wrapped.
+                stream.Write(new byte[] { 0xFF, 0x10, 0x20, 0x30, 0xFF }, 1, 3);
+                Assert.Equal(frame, Receive(server, 14));
             }
             server.Dispose();
         }
@@ -65,6 +69,39 @@ namespace Tests
                 var buffer = new byte[5];
                 Assert.Equal(expected, stream.Read(buffer, 0, buffer.Length));
                 Assert.Equal(new byte[] { 0x0A, 0x0B, 0x0C }, buffer.Take(3));
+            }
+            server.Dispose();
+        }
+
+        [Fact]
+        public void Read_PutsPayloadAtOffsetAndWaitsForLaterSegments()
+        {
+            var (client, server) = Connect();
+            using (var stream = new ExNetworkStream(client, Speed.Br9600, Mode.Cp_8N1, PortInterface.Rs232))
+            {
+                var reply = Reply(0);
+                server.Send(reply, 5, SocketFlags.None);
+                var rest = Task.Run(async () => { await Task.Delay(200); server.Send(reply, 5, reply.Length - 5, SocketFlags.None); });
+                var buffer = new byte[6];
+                Assert.Equal(3, stream.Read(buffer, 2, 3));
+                Assert.Equal(new byte[] { 0, 0, 0x0A, 0x0B, 0x0C, 0 }, buffer);
+                rest.Wait();
+            }
+            server.Dispose();
+        }
+
+        // The stream ends inside the header, or after the header with no payload.
+        [Theory]
+        [InlineData(2)]
+        [InlineData(4)]
+        public void Read_FrameCutShortGivesNoData(int sent)
+        {
+            var (client, server) = Connect();
+            using (var stream = new ExNetworkStream(client, Speed.Br9600, Mode.Cp_8N1, PortInterface.Rs232))
+            {
+                server.Send(Reply(0), sent, SocketFlags.None);
+                server.Shutdown(SocketShutdown.Send);
+                Assert.Equal(0, stream.Read(new byte[5], 0, 5));
             }
             server.Dispose();
         }

@@ -46,27 +46,40 @@ namespace System.ExNet.Sockets
             // them leave these null, so traffic passes straight through.
             if (_speed != null && _portInterface != null && _mode != null && _timeout != null)
             {
+                // The header and the payload may each come in several segments, so each is read
+                // until it is whole or the stream ends; the count of bytes got is returned.
+                int ReadAll(byte[] part)
+                {
+                    int got = 0, n;
+                    while (got < part.Length && (n = base.Read(part, got, part.Length - got)) > 0) got += n;
+                    return got;
+                }
                 var temp = new List<byte>();
                 var data = new byte[4];
-                var bytesRead = base.Read(data, 0, data.Length);
+                var bytesRead = ReadAll(data);
                 if (bytesRead == 4)
                 {
                     temp.AddRange(data);
                     // The payload length is read from header bytes 3 and 4, high byte first, so
-                    // they are swapped for little-endian BitConverter; 0x00,0x05 gives 5.
-                    size = BitConverter.ToUInt16(new[]{data[3], data[2]}, 0);
-                    bytesRead = base.Read(buffer, 0, buffer.Length);
-                    if (bytesRead > 0)
+                    // they are swapped for little-endian BitConverter; 0x00,0x05 gives 5. The two
+                    // CRC bytes follow the payload.
+                    var payload = new byte[BitConverter.ToUInt16(new[]{data[3], data[2]}, 0) + 2];
+                    bytesRead = ReadAll(payload);
+                    if (bytesRead == payload.Length)
                     {
                         // The CRC covers the four header bytes, the payload and the two trailing
                         // CRC bytes.
-                        temp.AddRange(buffer.Take(size + 2));
-                        // A failed CRC is reported as zero bytes read; otherwise the header's
-                        // payload length is returned.
-                        return !temp.CheckCrc() ? 0 : buffer.Take(size).ToArray().Length;
+                        temp.AddRange(payload);
+                        // The payload goes to buffer at offset, as much of it as size allows. A
+                        // failed CRC is reported as zero bytes read; otherwise that count is
+                        // returned.
+                        size = Math.Min(size, payload.Length - 2);
+                        Array.Copy(payload, 0, buffer, offset, size);
+                        return !temp.CheckCrc() ? 0 : size;
                     }
                 }
-                return buffer.Length;
+                // A frame cut short by the end of the stream gives no data.
+                return 0;
             }
             return base.Read(buffer, offset, size);
         }
@@ -74,8 +87,8 @@ namespace System.ExNet.Sockets
         {
             if (_speed != null && _portInterface != null && _mode != null && _timeout != null)
             {
-                // The whole buffer is wrapped, so offset and size play no part in tunnel mode.
-                var transparentQuery = ConstructTransparentQuery(_portInterface.Value, _speed.Value, _mode.Value, buffer, _timeout.Value);
+                // Only the size bytes from offset are wrapped.
+                var transparentQuery = ConstructTransparentQuery(_portInterface.Value, _speed.Value, _mode.Value, buffer.Skip(offset).Take(size).ToArray(), _timeout.Value);
                 base.Write(transparentQuery, 0, transparentQuery.Count());
             }
             else
