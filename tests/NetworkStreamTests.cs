@@ -74,7 +74,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Read_PutsPayloadAtOffsetAndWaitsForLaterSegments()
+        public async Task Read_PutsPayloadAtOffsetAndWaitsForLaterSegments()
         {
             var (client, server) = Connect();
             using (var stream = new ExNetworkStream(client, Speed.Br9600, Mode.Cp_8N1, PortInterface.Rs232))
@@ -85,7 +85,7 @@ namespace Tests
                 var buffer = new byte[6];
                 Assert.Equal(3, stream.Read(buffer, 2, 3));
                 Assert.Equal(new byte[] { 0, 0, 0x0A, 0x0B, 0x0C, 0 }, buffer);
-                rest.Wait();
+                await rest;
             }
             server.Dispose();
         }
