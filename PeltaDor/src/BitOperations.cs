@@ -20,7 +20,7 @@ namespace PeltaDor
         {
             // The bit is counted from the least significant, with index 0 as the lowest bit. For
             // example, 0x04 with index 2 gives true.
-            return (byte) ((value >> index) & 1) == 1;
+            return ((value >> index) & 1) == 1;
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace PeltaDor
         {
             // The short is promoted to int, and a negative value keeps its sign bits when shifted.
             // Index 15 therefore reads the sign bit.
-            return (byte)((value >> index) & 1) == 1;
+            return ((value >> index) & 1) == 1;
         }
         /// <summary>
         /// Возвращает значение бита из 4-ого байта целого числа
@@ -44,7 +44,7 @@ namespace PeltaDor
         public static bool XFGetBitvalue(this Int32 value, byte index)
         {
             // C# masks the shift count to the low five bits, so index 32 reads bit 0.
-            return (byte)((value >> index) & 1) == 1;
+            return ((value >> index) & 1) == 1;
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace PeltaDor
         public static bool XFGetBitvalue(this Int64 value, byte index)
         {
             // The shift count is masked to six bits, so index 64 reads bit 0.
-            return (byte)((value >> index) & 1) == 1;
+            return ((value >> index) & 1) == 1;
         }
 
 
@@ -70,7 +70,7 @@ namespace PeltaDor
         public static bool XFGetBitvalue(this UInt16 value, byte index)
         {
             // This reads a bit of the unsigned 16-bit value, with index 0 as the lowest bit.
-            return (byte)((value >> index) & 1) == 1;
+            return ((value >> index) & 1) == 1;
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace PeltaDor
         /// </summary>
         public static bool XFGetBitvalue(this UInt32 value, byte index)
         {
-            return (byte)((value >> index) & 1) == 1;
+            return ((value >> index) & 1) == 1;
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace PeltaDor
         /// </summary>
         public static bool XFGetBitvalue(this UInt64 value, byte index)
         {
-            return (byte)((value >> index) & 1) == 1;
+            return ((value >> index) & 1) == 1;
         }
 
         

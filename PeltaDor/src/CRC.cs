@@ -32,7 +32,6 @@ namespace PeltaDor {
 		public static IEnumerable<Byte> XFCRC_IBM(IList<Byte> data, int inStart, int inEnd) {
 			// создаем массив байт
 			Byte[] crc = new byte[2];
-			IList<Byte> array = data;
 			// This is the Modbus CRC-16 with start value 0xFFFF and reflected polynomial 0xA001.
 			// inEnd is exclusive.
 			UInt16 wCRC = 0xFFFF; // проинициализированный CRC
@@ -40,8 +39,8 @@ namespace PeltaDor {
 			{
 				int val;
 				// DivRem times 256 plus the remainder rebuilds wCRC unchanged, and + binds tighter
-				// than ^. The net effect is wCRC ^= array[i].
-				wCRC = (ushort)((Math.DivRem(wCRC, 256, out val) * 256) + val ^ array[i]); // создаем wCRC из 2-ух массивов
+				// than ^. The net effect is wCRC ^= data[i].
+				wCRC = (ushort)((Math.DivRem(wCRC, 256, out val) * 256) + val ^ data[i]); // создаем wCRC из 2-ух массивов
 				for (int j = 0; j < 8; j++) // далее отбрасываем
 				{
 					if ((wCRC & 0x1) == 1) {
@@ -91,7 +90,7 @@ namespace PeltaDor {
             int wCRCin = 0x0000;
             for (pos = inStart; pos < inEnd; pos++)
             {
-                wCRCin ^= ((UInt16)data[pos] << 8);
+                wCRCin ^= data[pos] << 8;
                 for (int i = 0; i < 8; i++)
                 {
                     // 32768 is bit 15, the top bit of the 16-bit register.
@@ -151,7 +150,7 @@ namespace PeltaDor {
             var crc = (byte)~data.Sum(b => b);
             // The computed checksum is compared with the second-to-last byte of the whole array,
             // not with a byte chosen by inStart or count.
-            return array.ToArray()[array.Count() - 2] == crc;
+            return array[array.Count - 2] == crc;
 		}
 
 	}

@@ -168,7 +168,7 @@ namespace PeltaDor
                                         };
                 // Null means the field is left out of the frame. This is how the constructors
                 // choose which fields appear.
-                if ((Register) != null)
+                if (Register != null)
                 {
                     // Modbus sends registers high byte first, which the default Big flag gives.
                     buffer.XFAddUInt16(Register.Value, Endianness);
