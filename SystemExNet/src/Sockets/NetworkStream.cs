@@ -54,28 +54,28 @@ namespace System.ExNet.Sockets
                     while (got < part.Length && (n = base.Read(part, got, part.Length - got)) > 0) got += n;
                     return got;
                 }
-                var temp = new List<byte>();
-                var data = new byte[4];
-                var bytesRead = ReadAll(data);
+                var frame = new List<byte>();
+                var header = new byte[4];
+                var bytesRead = ReadAll(header);
                 if (bytesRead == 4)
                 {
-                    temp.AddRange(data);
+                    frame.AddRange(header);
                     // The payload length is read from header bytes 3 and 4, high byte first, so
                     // they are swapped for little-endian BitConverter; 0x00,0x05 gives 5. The two
                     // CRC bytes follow the payload.
-                    var payload = new byte[BitConverter.ToUInt16(new[]{data[3], data[2]}, 0) + 2];
+                    var payload = new byte[BitConverter.ToUInt16(new[]{header[3], header[2]}, 0) + 2];
                     bytesRead = ReadAll(payload);
                     if (bytesRead == payload.Length)
                     {
                         // The CRC covers the four header bytes, the payload and the two trailing
                         // CRC bytes.
-                        temp.AddRange(payload);
+                        frame.AddRange(payload);
                         // The payload goes to buffer at offset, as much of it as size allows. A
                         // failed CRC is reported as zero bytes read; otherwise that count is
                         // returned.
                         size = Math.Min(size, payload.Length - 2);
                         Array.Copy(payload, 0, buffer, offset, size);
-                        return !temp.CheckCrc() ? 0 : size;
+                        return !frame.CheckCrc() ? 0 : size;
                     }
                 }
                 // A frame cut short by the end of the stream gives no data.
@@ -89,7 +89,7 @@ namespace System.ExNet.Sockets
             {
                 // Only the size bytes from offset are wrapped.
                 var transparentQuery = ConstructTransparentQuery(_portInterface.Value, _speed.Value, _mode.Value, buffer.Skip(offset).Take(size).ToArray(), _timeout.Value);
-                base.Write(transparentQuery, 0, transparentQuery.Count());
+                base.Write(transparentQuery, 0, transparentQuery.Length);
             }
             else
             {
@@ -97,18 +97,18 @@ namespace System.ExNet.Sockets
             }
         }
 
-        private static byte[] ConstructTransparentQuery(PortInterface iInterface, Speed speed, Mode mode, byte[] data, ushort timeout = 1000, byte networkAddress = 1)
+        private static byte[] ConstructTransparentQuery(PortInterface portInterface, Speed speed, Mode mode, byte[] data, ushort timeout = 1000, byte networkAddress = 1)
         {
             var result = new List<byte>();
             // The frame order is address, 69, interface, speed, mode, timeout, length, data, then
             // CRC16. Each enum value is sent as one byte.
             result.AddRange(new[]{networkAddress, (byte) 69});
-            result.Add((byte)iInterface);
+            result.Add((byte)portInterface);
             result.Add((byte)speed);
             result.Add((byte)mode);
             result.AddRange(timeout.ToByteArray());
             // The length field is a ushort, so data over 65535 bytes would wrap.
-            result.AddRange(((ushort)data.Count()).ToByteArray());
+            result.AddRange(((ushort)data.Length).ToByteArray());
             result.AddRange(data);
             // добавляю CRC16 и возвращаю результат
             result.AddCrc16();
