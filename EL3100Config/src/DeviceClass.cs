@@ -535,55 +535,49 @@ namespace EL3100Config
 
         public bool UpdateFW(string fileName)
         {
-            byte[] TR = new byte[1024];
             // Each firmware page carries 1010 data bytes, and the page count is rounded up. For
             // example a 2500-byte image gives three pages of 1010, 1010 and 480 bytes.
             int pageSize = 1010;
             if (DemoMode) return true;
-            var FW = File.ReadAllBytes(fileName);
-            var FFW = FW;
-            List<byte> FW_LIST = new List<byte>();
-            int TCK = Convert.ToInt32(FW.Length / pageSize);
-            if (FW.Length % pageSize != 0) TCK++;
+            var firmware = File.ReadAllBytes(fileName);
+            int pageCount = firmware.Length / pageSize;
+            if (firmware.Length % pageSize != 0) pageCount++;
             var page = new List<byte>();
-            var FF = 1 / (float)TCK;
-            for (int x = 0; x < TCK; x++)
+            var pageShare = 1 / (float)pageCount;
+            for (int x = 0; x < pageCount; x++)
             {
-                FW_LIST.Clear();
                 page.Clear();
-                // x never equals TCK inside the loop, so every page takes the slicing branch.
-                if (x != TCK)
+                // x never equals pageCount inside the loop, so every page takes the slicing branch.
+                if (x != pageCount)
                 {
-                    page.AddRange(FW.Skip(x * pageSize).Take(pageSize));
+                    page.AddRange(firmware.Skip(x * pageSize).Take(pageSize));
                 }
                 else
                 {
                 }
-                FW_LIST.AddRange(page);
-                byte[] trt = ConstructPageQuery(page, (ushort)x);
+                byte[] pageQuery = ConstructPageQuery(page, (ushort)x);
 
-                int retrys = 0;
+                int retries = 0;
                 for (int r = 0; r < 15; r++)
                 {
                     byte[] answer;
-                    if (!ExecRequest(trt, 8, out answer)) { CurrentAction = "Не удаётся записать ПО"; SetField("CurrentAction"); return false; }
-                    int xx = x;
+                    if (!ExecRequest(pageQuery, 8, out answer)) { CurrentAction = "Не удаётся записать ПО"; SetField("CurrentAction"); return false; }
                     // The device echoes the low byte of the page number at index 1 and a status at
                     // index 3. A mismatch or a non-zero status resends the same page after a
                     // one-second pause, up to 15 times. A transport failure aborts at once,
                     // without retrying.
-                    if (answer[1] != (byte)xx || answer[3] != 0)
+                    if (answer[1] != (byte)x || answer[3] != 0)
                     {
-                        retrys = retrys + 1;
-                        if (retrys >= 15) { CurrentAction = "Не удаётся записать ПО"; SetField("CurrentAction"); return false; }
-                        Console.WriteLine("Retry: {0}  {1}!={2}", retrys, answer[1], x);
+                        retries = retries + 1;
+                        if (retries >= 15) { CurrentAction = "Не удаётся записать ПО"; SetField("CurrentAction"); return false; }
+                        Console.WriteLine("Retry: {0}  {1}!={2}", retries, answer[1], x);
                         Thread.Sleep(1000);
                     }
-                    else { Console.WriteLine("{0}/{1}", x, TCK); break; }
+                    else { Console.WriteLine("{0}/{1}", x, pageCount); break; }
 
                 }
 
-                UpdateProgress = FF * (x) * 100;
+                UpdateProgress = pageShare * x * 100;
                 Console.WriteLine(UpdateProgress);
                 SetField("UpdateProgress");
             }
@@ -591,9 +585,9 @@ namespace EL3100Config
             SetField("UpdateProgress");
             // After all pages are accepted, a start command with 16 zero bytes is sent. Its result
             // is ignored, and the method reports success even if the device does not answer.
-            byte[] GGT = ConstructFWUpdateStart(new byte[16].ToList(), 0);
-            byte[] answerMy;
-            if (!ExecRequest(GGT, 8, out answerMy, 1)) { }
+            byte[] startQuery = ConstructFWUpdateStart(new byte[16].ToList(), 0);
+            byte[] startAnswer;
+            if (!ExecRequest(startQuery, 8, out startAnswer, 1)) { }
 
             return true;
         }
