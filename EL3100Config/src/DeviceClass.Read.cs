@@ -174,9 +174,9 @@ namespace EL3100Config
                     // The socket 1 block starts at 142 + k. It holds enabled (1 byte), UART
                     // timeout (2), protocol (1), scheduler mask (4), baud, frame and interface
                     // codes (1 each), then eight address entries.
-                    Socket1Enabled = (byte)(readed[142 + k]);
+                    Socket1Enabled = readed[142 + k];
                     Socket1UARTTimeout = ArrayExtensions.XFGetUInt16(readed, (ushort)(143 + k));
-                    Socket1Protocol = (byte)(readed[145 + k]);
+                    Socket1Protocol = readed[145 + k];
                     Socket1SchedulerMask = ArrayExtensions.XFGetUInt32(readed, (ushort)(146 + k));
                     Socket1Baud = readed[150 + k];
                     Socket1FrameParameters = readed[151 + k];
@@ -212,9 +212,9 @@ namespace EL3100Config
                     // settings plus 8 * 6 = 48 bytes of addresses. Adding 59 reuses the socket 1
                     // offsets for socket 2.
                     int offset = 59 + k;
-                    Socket2Enabled = (byte)(readed[142+  offset]);
+                    Socket2Enabled = readed[142 + offset];
                     Socket2UARTTimeout = ArrayExtensions.XFGetUInt16(readed, (ushort)(143 + offset));
-                    Socket2Protocol = (byte)(readed[145 + offset]);
+                    Socket2Protocol = readed[145 + offset];
                     Socket2SchedulerMask = ArrayExtensions.XFGetUInt32(readed, (ushort)(146 + offset));
                     Socket2Baud = readed[150 + offset];
                     Socket2FrameParameters = readed[151 + offset];
@@ -245,9 +245,9 @@ namespace EL3100Config
                     // Socket 3 follows socket 2 by another 59 bytes, so it lies 118 + k bytes past
                     // the socket 1 fields.
                     offset += 59;
-                    Socket3Enabled = (byte)(readed[142 + offset]);
+                    Socket3Enabled = readed[142 + offset];
                     Socket3UARTTimeout = ArrayExtensions.XFGetUInt16(readed, (ushort)(143 + offset));
-                    Socket3Protocol = (byte)(readed[145 + offset]);
+                    Socket3Protocol = readed[145 + offset];
                     Socket3SchedulerMask = ArrayExtensions.XFGetUInt32(readed, (ushort)(146 + offset));
                     Socket3Baud = readed[150 + offset];
                     Socket3FrameParameters = readed[151 + offset];
@@ -537,7 +537,7 @@ namespace EL3100Config
                     // Below 1.3.111 (66415) the table holds 3 entries. 2 + 3*164 + 2 = 496 bytes.
                     // From that version on it holds 12 entries, giving 2 + 12*164 + 2 = 1972
                     // bytes.
-                    if (!ExecRequest(q, (UInt16)(fwVerIntRepr < (66409 + 6) ? 496 : 1972), out readed))
+                    if (!ExecRequest(q, (UInt16)(fwVerIntRepr < 66415 ? 496 : 1972), out readed))
                     {
                         CurrentAction = "Не удаётся прочитать параметры";
                         SetField("CurrentAction");
@@ -546,7 +546,7 @@ namespace EL3100Config
                     // Each entry in the table is 164 bytes: rise 64, fall 64, one 32-byte phone,
                     // delay 2 and flags 2. So entry n starts at 2 + 164*n. In this layout each
                     // alert has only one phone.
-                    if (fwVerIntRepr < (66409 + 6))
+                    if (fwVerIntRepr < 66415)
                     {
                         // These locals share names with the properties, so the assignments below
                         // must use this. to reach the properties.
@@ -1230,7 +1230,7 @@ namespace EL3100Config
                     // This is a Modbus RTU read of holding registers (function 3) from unit 1: 32
                     // registers starting at 0, so 64 data bytes. It is passed through connection 2
                     // as a transparent query.
-                    byte[] mbpacket = new ModbusRTUPacketStruct(1, 3, 0, 32).ToArray();
+                    byte[] mbpacket = new ModbusRTUPacketStruct(1, ModbusFunction.READ_HOLDING_REGISTERS, 0, 32).ToArray();
                     q = ConstructTransparentQuery(2, 10, 3, mbpacket).ToArray();
                     // A failure in this first step returns true, so a missing splitter does not
                     // fail the read. A failure in the coil step below returns false.
@@ -1245,7 +1245,7 @@ namespace EL3100Config
                     SetField("RelayTimeout");
                     // Function 1 reads 8 coils from address 0. Their states come back packed into
                     // one byte.
-                    mbpacket = new ModbusRTUPacketStruct(1, 1, 0, 8).ToArray();
+                    mbpacket = new ModbusRTUPacketStruct(1, ModbusFunction.READ_COIL_STATUS, 0, 8).ToArray();
                     q = ConstructTransparentQuery(2, 10, 3, mbpacket).ToArray();
                     if (!ExecRequest(q, 11, out readed, 3)) return false;
                     byte ports = readed[6];

@@ -23,10 +23,10 @@ namespace EL3100Config
         {
             // Builds a Modbus RTU frame for unit 1, function 5 (write single coil), address 4,
             // carrying the status byte.
-            var packet = new ModbusRTUPacketStruct(1, 5, (ushort)(4), new byte[] { status }, (Endianness)0).ToArray();
+            var packet = new ModbusRTUPacketStruct(1, ModbusFunction.FORCE_SINGLE_COIL, 4, new byte[] { status }, Endianness.Little).ToArray();
             // Wraps the RTU frame in the device's pass-through query so it is forwarded to the
             // relay.
-            var data = ConstructTransparentQuery(2, 10, 3, packet.ToArray()).ToArray();
+            var data = ConstructTransparentQuery(2, 10, 3, packet).ToArray();
             if (!ExecRequest(data, 12, out var result, 1, false, false, true)) { return false; }
             return true;
         }

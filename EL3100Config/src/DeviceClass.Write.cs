@@ -748,14 +748,14 @@ namespace EL3100Config
                 List<byte> wrBuf = new List<byte>();
                 // Two big-endian 16-bit registers, as Modbus stores them: the relay mode, then the
                 // relay timeout.
-                wrBuf.XFAddUInt16((ushort)this.RelayMode, Endianness.Big);
-                wrBuf.XFAddUInt16((ushort)this.RelayTimeout, Endianness.Big);
+                wrBuf.XFAddUInt16(this.RelayMode, Endianness.Big);
+                wrBuf.XFAddUInt16(this.RelayTimeout, Endianness.Big);
                 var paramBuf = wrBuf.ToArray();
                 // Modbus write of the registers starting at 22. The register count is bytes / 2,
                 // so 4 / 2 = 2. The data is prefixed with its byte count, 4.
                 byte[] cmdBuf = new ModbusRTUPacketStruct(1, ModbusFunction.PRESET_MULTIPLE_REGISTERS, 22, (ushort)(paramBuf.Length / 2),
                     new byte[] { (byte)(paramBuf.Length) }.Concat(paramBuf).ToArray()).ToArray();
-                byte[] query = ConstructTransparentQuery(2, 10, 3, cmdBuf.ToArray()).ToArray();
+                byte[] query = ConstructTransparentQuery(2, 10, 3, cmdBuf).ToArray();
 
                 // The result of this request is not checked, so a failure here does not stop the
                 // timeout write below.

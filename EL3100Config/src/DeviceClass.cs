@@ -793,7 +793,7 @@ namespace EL3100Config
             Encoding.ASCII.GetBytes(cmd).CopyTo(n0, 0);
             List<byte> pp = new List<byte>();
             // A big-endian 1000 comes before the command text in the payload.
-            pp.XFAddUInt16((ushort)1000, Endianness.Big);
+            pp.XFAddUInt16(1000, Endianness.Big);
             pp.AddRange(n0);
             byte[] packet = ConstructATQuery(0x88, 0, pp.ToArray());
             if (!ExecRequest(packet, 8, out result, rCnt: 1, useStrongSizeCheck: false))

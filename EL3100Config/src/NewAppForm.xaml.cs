@@ -50,7 +50,7 @@ namespace EL3100Config
                 RecSize = RecordBlocks + 4;
                 BaudRate.SelectedIndex = BaudIndex;
                 this.Interface.SelectedIndex = Interface;
-                this.Format.SelectedIndex = (int)Format;
+                this.Format.SelectedIndex = Format;
                 ArcFileName.Text = Name;
                 ArcSize.Minimum = (RecordBlocks + 4) * 2;
                 // Integer division rounds the upper limit down to a whole number of records. With
