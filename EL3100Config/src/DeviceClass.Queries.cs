@@ -142,10 +142,10 @@ namespace EL3100Config
         /// Frame layout is 0x0A 00 00, interface, speed, mode, little-endian data length, the data,
         /// then a CRC16 over everything before it.
         /// </summary>
-        private IEnumerable<Byte> ConstructTransparentQuery(Byte iInterface, Byte speed, Byte mode, Byte[] data)
+        private IEnumerable<Byte> ConstructTransparentQuery(Byte portInterface, Byte speed, Byte mode, Byte[] data)
         {
             var result = new List<byte>() { 0x0A, 0x00, 0x00 };
-            result.Add(iInterface);
+            result.Add(portInterface);
             result.Add(speed);
             result.Add(mode);
             result.XFAddUInt16((UInt16)data.Length, Endianness.Little);

@@ -788,14 +788,14 @@ namespace EL3100Config
             byte[] result;
             // The command is placed in a fixed 128-byte zero-filled buffer after a line terminator
             // is appended. Text longer than 126 characters makes CopyTo throw.
-            byte[] n0 = new byte[128];
+            byte[] command = new byte[128];
             cmd += "\r\n";
-            Encoding.ASCII.GetBytes(cmd).CopyTo(n0, 0);
-            List<byte> pp = new List<byte>();
+            Encoding.ASCII.GetBytes(cmd).CopyTo(command, 0);
+            List<byte> payload = new List<byte>();
             // A big-endian 1000 comes before the command text in the payload.
-            pp.XFAddUInt16(1000, Endianness.Big);
-            pp.AddRange(n0);
-            byte[] packet = ConstructATQuery(0x88, 0, pp.ToArray());
+            payload.XFAddUInt16(1000, Endianness.Big);
+            payload.AddRange(command);
+            byte[] packet = ConstructATQuery(0x88, 0, payload.ToArray());
             if (!ExecRequest(packet, 8, out result, rCnt: 1, useStrongSizeCheck: false))
             {
                 return false;

@@ -988,8 +988,7 @@ namespace EL3100Config
             ipsf.SelectedMask = devClass.Socket2IdentificationParameters;
             ipsf.Cancel.Click += new RoutedEventHandler((o, ex) => DialogManager.HideMetroDialogAsync(this, ipsf));
             ipsf.OK.Click += new RoutedEventHandler((o, ex) => {
-                var params_temp = ipsf.GetParameters();
-                devClass.Socket2IdentificationParameters = params_temp;
+                devClass.Socket2IdentificationParameters = ipsf.GetParameters();
                 devClass.RefreshIdentFields();
                 DialogManager.HideMetroDialogAsync(this, ipsf);
                 Console.WriteLine(BitConverter.ToString(devClass.Socket2IdentificationParameters));
@@ -1006,8 +1005,7 @@ namespace EL3100Config
             ipsf.SelectedMask = devClass.Socket3IdentificationParameters;
             ipsf.Cancel.Click += new RoutedEventHandler((o, ex) => DialogManager.HideMetroDialogAsync(this, ipsf));
             ipsf.OK.Click += new RoutedEventHandler((o, ex) => {
-                var params_temp = ipsf.GetParameters();
-                devClass.Socket3IdentificationParameters = params_temp;
+                devClass.Socket3IdentificationParameters = ipsf.GetParameters();
                 devClass.RefreshIdentFields();
                 DialogManager.HideMetroDialogAsync(this, ipsf);
                 Console.WriteLine(BitConverter.ToString(devClass.Socket3IdentificationParameters));
@@ -1680,7 +1678,7 @@ namespace EL3100Config
         /// <summary>
         /// Sends relay status 0xFF; the Force internal button sends 0x00.
         /// </summary>
-        private async void ForceRS232(object sender, RoutedEventArgs e)
+        private async void ForceExternal_Click(object sender, RoutedEventArgs e)
         {
             if (demoMode) return;
             updateBlocked = true;
@@ -1690,7 +1688,7 @@ namespace EL3100Config
             updateBlocked = false;
         }
 
-        private async void ForceRS232RS232(object sender, RoutedEventArgs e)
+        private async void ForceInternal_Click(object sender, RoutedEventArgs e)
         {
             if (demoMode) return;
             updateBlocked = true;
