@@ -17,12 +17,12 @@ namespace EL3100Config
     {
         public List<Parameter> Parameters { get; set; } =
             new List<Parameter> {
-                new Parameter { Name ="Firmware version", Value = 2},
-                new Parameter { Name ="IMEI", Value = 10},
-                new Parameter { Name ="Mobile operator", Value = 11},
-                new Parameter { Name ="Signal strength", Value = 12},
-                new Parameter { Name ="ICCID", Value = 19},
-                new Parameter { Name ="Custom ID", Value = 30}
+                new Parameter { Name ="Firmware version", Value = (byte)RHR_TYPE.RHR_FW},
+                new Parameter { Name ="IMEI", Value = (byte)RHR_TYPE.RHR_IMEI},
+                new Parameter { Name ="Mobile operator", Value = (byte)RHR_TYPE.RHR_OPName},
+                new Parameter { Name ="Signal strength", Value = (byte)RHR_TYPE.RHR_SignalLevel},
+                new Parameter { Name ="ICCID", Value = (byte)RHR_TYPE.RHR_ICCID},
+                new Parameter { Name ="Custom ID", Value = (byte)RHR_TYPE.RHR_IdentificationString}
             };
         
         public IdentificationParametersSelector()

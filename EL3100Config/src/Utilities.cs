@@ -124,12 +124,12 @@ namespace EL3100Config
             {
                 switch (x)
                 {
-                    case 0x02: val += "FW,"; break;
-                    case 0x0C: val += "Signal strength,"; break;
-                    case 0x0A: val += "IMEI,"; break;
-                    case 0x0B: val += "Mobile operator,"; break;
-                    case 0x13: val += "ICCID,"; break;
-                    case 0x1E: val += "Custom ID,"; break;
+                    case (byte)RHR_TYPE.RHR_FW: val += "FW,"; break;
+                    case (byte)RHR_TYPE.RHR_SignalLevel: val += "Signal strength,"; break;
+                    case (byte)RHR_TYPE.RHR_IMEI: val += "IMEI,"; break;
+                    case (byte)RHR_TYPE.RHR_OPName: val += "Mobile operator,"; break;
+                    case (byte)RHR_TYPE.RHR_ICCID: val += "ICCID,"; break;
+                    case (byte)RHR_TYPE.RHR_IdentificationString: val += "Custom ID,"; break;
                     default: break;
                 }
             }
