@@ -1281,36 +1281,36 @@ namespace EL3100Config
                     SocketEventEnabled = readed[8];
                     SocketEventSchedulerMask = PeltaDor.ArrayExtensions.XFGetUInt32(readed, 11);
 
-                    UInt16 s3a1family = ArrayExtensions.XFGetUInt16(readed, 15);
-                    UInt16 S3A1Port = ArrayExtensions.XFGetUInt16(readed, 19);
-                    string S3A1IP = s3a1family == 4 ? Encoding.ASCII.GetString(readed, 21, 28) : $"{readed[21]}.{readed[22]}.{readed[23]}.{readed[24]}";
-                    UInt16 s3a2family = ArrayExtensions.XFGetUInt16(readed, 49);
-                    UInt16 S3A2Port = ArrayExtensions.XFGetUInt16(readed, 53);
-                    string S3A2IP = s3a2family == 4 ? Encoding.ASCII.GetString(readed, 55, 28) : $"{readed[55]}.{readed[56]}.{readed[57]}.{readed[58]}";
-                    UInt16 s3a3family = ArrayExtensions.XFGetUInt16(readed, 83);
-                    UInt16 S3A3Port = ArrayExtensions.XFGetUInt16(readed, 87);
-                    string S3A3IP = s3a3family == 4 ? Encoding.ASCII.GetString(readed, 89, 28) : $"{readed[89]}.{readed[90]}.{readed[91]}.{readed[92]}";
+                    UInt16 eva1family = ArrayExtensions.XFGetUInt16(readed, 15);
+                    UInt16 EvA1Port = ArrayExtensions.XFGetUInt16(readed, 19);
+                    string EvA1IP = eva1family == 4 ? Encoding.ASCII.GetString(readed, 21, 28) : $"{readed[21]}.{readed[22]}.{readed[23]}.{readed[24]}";
+                    UInt16 eva2family = ArrayExtensions.XFGetUInt16(readed, 49);
+                    UInt16 EvA2Port = ArrayExtensions.XFGetUInt16(readed, 53);
+                    string EvA2IP = eva2family == 4 ? Encoding.ASCII.GetString(readed, 55, 28) : $"{readed[55]}.{readed[56]}.{readed[57]}.{readed[58]}";
+                    UInt16 eva3family = ArrayExtensions.XFGetUInt16(readed, 83);
+                    UInt16 EvA3Port = ArrayExtensions.XFGetUInt16(readed, 87);
+                    string EvA3IP = eva3family == 4 ? Encoding.ASCII.GetString(readed, 89, 28) : $"{readed[89]}.{readed[90]}.{readed[91]}.{readed[92]}";
                     if (fwVerIntRepr >= 65564)
                     {
-                        UInt16 s3a4family = ArrayExtensions.XFGetUInt16(readed, 117);
-                        UInt16 S3A4Port = ArrayExtensions.XFGetUInt16(readed, 121);
-                        string S3A4IP = s3a4family == 4 ? Encoding.ASCII.GetString(readed, 123, 28) : $"{readed[123]}.{readed[124]}.{readed[125]}.{readed[126]}";
-                        UInt16 s3a5family = ArrayExtensions.XFGetUInt16(readed, 151);
-                        UInt16 S3A5Port = ArrayExtensions.XFGetUInt16(readed, 155);
-                        string S3A5IP = s3a5family == 4 ? Encoding.ASCII.GetString(readed, 157, 28) : $"{readed[157]}.{readed[158]}.{readed[159]}.{readed[160]}";
-                        UInt16 s3a6family = ArrayExtensions.XFGetUInt16(readed, 185);
-                        UInt16 S3A6Port = ArrayExtensions.XFGetUInt16(readed, 189);
-                        string S3A6IP = s3a6family == 4 ? Encoding.ASCII.GetString(readed, 191, 28) : $"{readed[191]}.{readed[192]}.{readed[193]}.{readed[194]}";
-                        UInt16 s3a7family = ArrayExtensions.XFGetUInt16(readed, 219);
-                        UInt16 S3A7Port = ArrayExtensions.XFGetUInt16(readed, 223);
-                        string S3A7IP = s3a7family == 4 ? Encoding.ASCII.GetString(readed, 225, 28) : $"{readed[225]}.{readed[226]}.{readed[227]}.{readed[228]}";
-                        UInt16 s3a8family = ArrayExtensions.XFGetUInt16(readed, 253);
-                        UInt16 S3A8Port = ArrayExtensions.XFGetUInt16(readed, 257);
-                        string S3A8IP = s3a8family == 4 ? Encoding.ASCII.GetString(readed, 259, 28) : $"{readed[259]}.{readed[260]}.{readed[261]}.{readed[262]}";
-                        SocketEventAddressList = String.Format($"{S3A1IP}:{S3A1Port}\t{S3A2IP}:{S3A2Port}\t{S3A3IP}:{S3A3Port}\t{S3A4IP}:{S3A4Port}\t{S3A5IP}:{S3A5Port}\t{S3A6IP}:{S3A6Port}\t{S3A7IP}:{S3A7Port}\t{S3A8IP}:{S3A8Port}");
+                        UInt16 eva4family = ArrayExtensions.XFGetUInt16(readed, 117);
+                        UInt16 EvA4Port = ArrayExtensions.XFGetUInt16(readed, 121);
+                        string EvA4IP = eva4family == 4 ? Encoding.ASCII.GetString(readed, 123, 28) : $"{readed[123]}.{readed[124]}.{readed[125]}.{readed[126]}";
+                        UInt16 eva5family = ArrayExtensions.XFGetUInt16(readed, 151);
+                        UInt16 EvA5Port = ArrayExtensions.XFGetUInt16(readed, 155);
+                        string EvA5IP = eva5family == 4 ? Encoding.ASCII.GetString(readed, 157, 28) : $"{readed[157]}.{readed[158]}.{readed[159]}.{readed[160]}";
+                        UInt16 eva6family = ArrayExtensions.XFGetUInt16(readed, 185);
+                        UInt16 EvA6Port = ArrayExtensions.XFGetUInt16(readed, 189);
+                        string EvA6IP = eva6family == 4 ? Encoding.ASCII.GetString(readed, 191, 28) : $"{readed[191]}.{readed[192]}.{readed[193]}.{readed[194]}";
+                        UInt16 eva7family = ArrayExtensions.XFGetUInt16(readed, 219);
+                        UInt16 EvA7Port = ArrayExtensions.XFGetUInt16(readed, 223);
+                        string EvA7IP = eva7family == 4 ? Encoding.ASCII.GetString(readed, 225, 28) : $"{readed[225]}.{readed[226]}.{readed[227]}.{readed[228]}";
+                        UInt16 eva8family = ArrayExtensions.XFGetUInt16(readed, 253);
+                        UInt16 EvA8Port = ArrayExtensions.XFGetUInt16(readed, 257);
+                        string EvA8IP = eva8family == 4 ? Encoding.ASCII.GetString(readed, 259, 28) : $"{readed[259]}.{readed[260]}.{readed[261]}.{readed[262]}";
+                        SocketEventAddressList = String.Format($"{EvA1IP}:{EvA1Port}\t{EvA2IP}:{EvA2Port}\t{EvA3IP}:{EvA3Port}\t{EvA4IP}:{EvA4Port}\t{EvA5IP}:{EvA5Port}\t{EvA6IP}:{EvA6Port}\t{EvA7IP}:{EvA7Port}\t{EvA8IP}:{EvA8Port}");
                     } else
                     {
-                        SocketEventAddressList = String.Format($"{S3A1IP}:{S3A1Port}\t{S3A2IP}:{S3A2Port}\t{S3A3IP}:{S3A3Port}");
+                        SocketEventAddressList = String.Format($"{EvA1IP}:{EvA1Port}\t{EvA2IP}:{EvA2Port}\t{EvA3IP}:{EvA3Port}");
                     }
 
                     SetField("SocketEventAddressList");
@@ -1339,23 +1339,23 @@ namespace EL3100Config
                     ServerUARTTimeout = PeltaDor.ArrayExtensions.XFGetUInt16(readed, 9);
                     
 
-                    UInt16 s3a1family = ArrayExtensions.XFGetUInt16(readed, 15);
-                    UInt16 S3A1Port = ArrayExtensions.XFGetUInt16(readed, 19);
-                    string S3A1IP = s3a1family == 4 ? Encoding.ASCII.GetString(readed, 21, 28) : $"{readed[21]}.{readed[22]}.{readed[23]}.{readed[24]}";
-                    UInt16 s3a2family = ArrayExtensions.XFGetUInt16(readed, 49);
-                    UInt16 S3A2Port = ArrayExtensions.XFGetUInt16(readed, 53);
-                    string S3A2IP = s3a2family == 4 ? Encoding.ASCII.GetString(readed, 55, 28) : $"{readed[55]}.{readed[56]}.{readed[57]}.{readed[58]}";
-                    UInt16 s3a3family = ArrayExtensions.XFGetUInt16(readed, 83);
-                    UInt16 S3A3Port = ArrayExtensions.XFGetUInt16(readed, 87);
-                    string S3A3IP = s3a3family == 4 ? Encoding.ASCII.GetString(readed, 89, 28) : $"{readed[89]}.{readed[90]}.{readed[91]}.{readed[92]}";
+                    UInt16 srv1a1family = ArrayExtensions.XFGetUInt16(readed, 15);
+                    UInt16 Srv1A1Port = ArrayExtensions.XFGetUInt16(readed, 19);
+                    string Srv1A1IP = srv1a1family == 4 ? Encoding.ASCII.GetString(readed, 21, 28) : $"{readed[21]}.{readed[22]}.{readed[23]}.{readed[24]}";
+                    UInt16 srv1a2family = ArrayExtensions.XFGetUInt16(readed, 49);
+                    UInt16 Srv1A2Port = ArrayExtensions.XFGetUInt16(readed, 53);
+                    string Srv1A2IP = srv1a2family == 4 ? Encoding.ASCII.GetString(readed, 55, 28) : $"{readed[55]}.{readed[56]}.{readed[57]}.{readed[58]}";
+                    UInt16 srv1a3family = ArrayExtensions.XFGetUInt16(readed, 83);
+                    UInt16 Srv1A3Port = ArrayExtensions.XFGetUInt16(readed, 87);
+                    string Srv1A3IP = srv1a3family == 4 ? Encoding.ASCII.GetString(readed, 89, 28) : $"{readed[89]}.{readed[90]}.{readed[91]}.{readed[92]}";
                     // With 8 entries the server shows only the first address. The 3-address form
                     // is used only below 1.0.28.
                     if (fwVerIntRepr >= 65564)
                     {
-                        ServerAddressList = String.Format($"{S3A1IP}:{S3A1Port}");
+                        ServerAddressList = String.Format($"{Srv1A1IP}:{Srv1A1Port}");
                     } else
                     {
-                        ServerAddressList = String.Format($"{S3A1IP}:{S3A1Port}\t{S3A2IP}:{S3A2Port}\t{S3A3IP}:{S3A3Port}");
+                        ServerAddressList = String.Format($"{Srv1A1IP}:{Srv1A1Port}\t{Srv1A2IP}:{Srv1A2Port}\t{Srv1A3IP}:{Srv1A3Port}");
                     }
 
                     SetField("ServerAddressList");
@@ -1384,21 +1384,21 @@ namespace EL3100Config
                     ServerEnabled2 = readed[8];
                     ServerUARTTimeout2 = PeltaDor.ArrayExtensions.XFGetUInt16(readed, 9);
 
-                    UInt16 s3a1family = ArrayExtensions.XFGetUInt16(readed, 15);
-                    UInt16 S3A1Port = ArrayExtensions.XFGetUInt16(readed, 19);
-                    string S3A1IP = s3a1family == 4 ? Encoding.ASCII.GetString(readed, 21, 28) : $"{readed[21]}.{readed[22]}.{readed[23]}.{readed[24]}";
-                    UInt16 s3a2family = ArrayExtensions.XFGetUInt16(readed, 49);
-                    UInt16 S3A2Port = ArrayExtensions.XFGetUInt16(readed, 53);
-                    string S3A2IP = s3a2family == 4 ? Encoding.ASCII.GetString(readed, 55, 28) : $"{readed[55]}.{readed[56]}.{readed[57]}.{readed[58]}";
-                    UInt16 s3a3family = ArrayExtensions.XFGetUInt16(readed, 83);
-                    UInt16 S3A3Port = ArrayExtensions.XFGetUInt16(readed, 87);
-                    string S3A3IP = s3a3family == 4 ? Encoding.ASCII.GetString(readed, 89, 28) : $"{readed[89]}.{readed[90]}.{readed[91]}.{readed[92]}";
+                    UInt16 srv2a1family = ArrayExtensions.XFGetUInt16(readed, 15);
+                    UInt16 Srv2A1Port = ArrayExtensions.XFGetUInt16(readed, 19);
+                    string Srv2A1IP = srv2a1family == 4 ? Encoding.ASCII.GetString(readed, 21, 28) : $"{readed[21]}.{readed[22]}.{readed[23]}.{readed[24]}";
+                    UInt16 srv2a2family = ArrayExtensions.XFGetUInt16(readed, 49);
+                    UInt16 Srv2A2Port = ArrayExtensions.XFGetUInt16(readed, 53);
+                    string Srv2A2IP = srv2a2family == 4 ? Encoding.ASCII.GetString(readed, 55, 28) : $"{readed[55]}.{readed[56]}.{readed[57]}.{readed[58]}";
+                    UInt16 srv2a3family = ArrayExtensions.XFGetUInt16(readed, 83);
+                    UInt16 Srv2A3Port = ArrayExtensions.XFGetUInt16(readed, 87);
+                    string Srv2A3IP = srv2a3family == 4 ? Encoding.ASCII.GetString(readed, 89, 28) : $"{readed[89]}.{readed[90]}.{readed[91]}.{readed[92]}";
                     if (fwVerIntRepr >= 65564)
                     {
-                        ServerAddressList2 = String.Format($"{S3A1IP}:{S3A1Port}");
+                        ServerAddressList2 = String.Format($"{Srv2A1IP}:{Srv2A1Port}");
                     } else
                     {
-                        ServerAddressList2 = String.Format($"{S3A1IP}:{S3A1Port}\t{S3A2IP}:{S3A2Port}\t{S3A3IP}:{S3A3Port}");
+                        ServerAddressList2 = String.Format($"{Srv2A1IP}:{Srv2A1Port}\t{Srv2A2IP}:{Srv2A2Port}\t{Srv2A3IP}:{Srv2A3Port}");
                     }
 
                     SetField("ServerAddressList2");
